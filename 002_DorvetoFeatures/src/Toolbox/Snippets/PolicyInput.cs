@@ -1,0 +1,18 @@
+namespace Dorveto.Features.Toolbox.Snippets;
+
+/// <summary>Input for a firewall policy snippet.</summary>
+/// <param name="Name">Policy name.</param>
+/// <param name="SrcIntf">Source interface.</param>
+/// <param name="DstIntf">Destination interface.</param>
+/// <param name="Action">accept or deny.</param>
+/// <param name="SrcAddr">Source addresses.</param>
+/// <param name="DstAddr">Destination addresses.</param>
+/// <param name="Schedule">Schedule.</param>
+/// <param name="Service">Services.</param>
+/// <param name="LogTraffic">Traffic logging level.</param>
+/// <param name="Nat">Whether NAT is enabled.</param>
+/// <param name="Comment">Optional comment.</param>
+public sealed record PolicyInput(
+    string Name, string SrcIntf, string DstIntf, string Action,
+    string SrcAddr, string DstAddr, string Schedule, string Service,
+    string LogTraffic = "utm", bool Nat = false, string? Comment = null);

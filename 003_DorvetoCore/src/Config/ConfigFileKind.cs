@@ -1,0 +1,12 @@
+namespace Dorveto.Core.Config;
+
+/// <summary>
+/// Empty is separate so that an empty file can get its own diagnostic instead of a text-format one.
+/// </summary>
+public enum ConfigFileKind
+{
+    FortiOsText,
+    BinaryOrEncrypted,
+    Yaml,
+    Empty,
+}
