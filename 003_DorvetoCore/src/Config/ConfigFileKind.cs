@@ -7,6 +7,6 @@ public enum ConfigFileKind
 {
     FortiOsText,
     BinaryOrEncrypted,
-    Yaml,
+    Yaml, // would-be YAML: not FortiOS CLI text
     Empty,
 }

@@ -13,14 +13,6 @@ using System.Text.RegularExpressions;
 
 namespace Dorveto.Core.Config;
 
-public enum ConfigFileKind
-{
-    Empty,
-    BinaryOrEncrypted,
-    FortiOsText,
-    Yaml, // would-be YAML: not FortiOS CLI text
-}
-
 /// <summary>
 /// Document is non-null only for FortiOsText; the early-return kinds carry an empty vdom list,
 /// false flags and zero counts.
@@ -112,7 +104,7 @@ public static partial class ConfigInspector
         // first-seen order.
         var isMultiVdom = doc.IsMultiVdom || doc.Header.VdomFlag == "1";
         var vdoms = doc.IsMultiVdom
-            ? doc.VdomScopes().Select(v => v.Vdom).Distinct(System.StringComparer.Ordinal).ToList()
+            ? doc.VdomScopes().Select(v => v.Name).Distinct(System.StringComparer.Ordinal).ToList()
             : new List<string>();
         if (isMultiVdom)
             diagnostics.Add(ConfigDiagnostic.Info("SW-D006", null, vdoms.ToArray()));

@@ -10,6 +10,9 @@ public sealed record ConfigToken(int Start, string Raw, string Value, char? Quot
     /// <summary>Zero-based offset just past the token's last character.</summary>
     public int End => Start + Raw.Length;
 
+    /// <summary>True when the token was wrapped in a quote.</summary>
+    public bool IsQuoted => Quote is not null;
+
     /// <summary>Quotes a logical value with " ' \ escapes - the writer half of <see cref="Value"/>.</summary>
     public static string Render(string value, char quote = '"')
     {

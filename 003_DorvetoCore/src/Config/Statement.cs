@@ -8,7 +8,7 @@ public sealed class Statement
     /// </summary>
     private static readonly string[] FieldVerbs = ["set", "unset", "append", "select", "unselect", "clear"];
 
-    internal Statement(string raw, int line, IReadOnlyList<ConfigToken> tokens, bool unterminatedQuote)
+    internal Statement(string raw, int line, IReadOnlyList<ConfigToken> tokens, bool unterminatedQuote = false)
     {
         Raw = raw;
         Line = line;

@@ -261,6 +261,24 @@ namespace Dorveto.Core.Data
         private static readonly global::System.Text.Json.JsonEncodedText PropName_upgrade_paths = global::System.Text.Json.JsonEncodedText.Encode("upgrade_paths");
 
         /// <summary>
+        /// These options define the wire format for every document: snake_case names, comments
+        /// skipped, unknown members rejected, nulls omitted on write, indented output. Changing a
+        /// property name or the naming policy changes which JSON files still load.
+        /// </summary>
+        private static readonly global::System.Text.Json.JsonSerializerOptions s_defaultOptions = new global::System.Text.Json.JsonSerializerOptions()
+        {
+            // Trailing commas are rejected, so a hand-edited file with a comma after the last
+            // element fails to parse rather than loading silently.
+            AllowTrailingCommas = false,
+            DefaultIgnoreCondition = global::System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull,
+            RespectNullableAnnotations = true,
+            RespectRequiredConstructorParameters = true,
+            PropertyNamingPolicy = global::System.Text.Json.JsonNamingPolicy.SnakeCaseLower,
+            ReadCommentHandling = global::System.Text.Json.JsonCommentHandling.Skip,
+            UnmappedMemberHandling = global::System.Text.Json.Serialization.JsonUnmappedMemberHandling.Disallow,
+            WriteIndented = true,
+        };
+        /// <summary>
         /// The default JsonSerializerContext associated with this serializer.
         /// </summary>
         public static global::Dorveto.Core.Data.DatabaseJsonContext Default { get; } = new global::Dorveto.Core.Data.DatabaseJsonContext(new global::System.Text.Json.JsonSerializerOptions(s_defaultOptions));
@@ -534,23 +552,5 @@ namespace Dorveto.Core.Data
             // an unlisted type through this context fails instead of falling back to reflection.
             return null;
         }
-        /// <summary>
-        /// These options define the wire format for every document: snake_case names, comments
-        /// skipped, unknown members rejected, nulls omitted on write, indented output. Changing a
-        /// property name or the naming policy changes which JSON files still load.
-        /// </summary>
-        private static readonly global::System.Text.Json.JsonSerializerOptions s_defaultOptions = new global::System.Text.Json.JsonSerializerOptions()
-        {
-            // Trailing commas are rejected, so a hand-edited file with a comma after the last
-            // element fails to parse rather than loading silently.
-            AllowTrailingCommas = false,
-            DefaultIgnoreCondition = global::System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull,
-            RespectNullableAnnotations = true,
-            RespectRequiredConstructorParameters = true,
-            PropertyNamingPolicy = global::System.Text.Json.JsonNamingPolicy.SnakeCaseLower,
-            ReadCommentHandling = global::System.Text.Json.JsonCommentHandling.Skip,
-            UnmappedMemberHandling = global::System.Text.Json.Serialization.JsonUnmappedMemberHandling.Disallow,
-            WriteIndented = true,
-        };
     }
 }

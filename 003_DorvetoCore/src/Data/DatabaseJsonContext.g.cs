@@ -3,7 +3,6 @@
 
 namespace Dorveto.Core.Data
 {
-    [global::System.Text.Json.Serialization.JsonSourceGenerationOptions(PropertyNamingPolicy = global::System.Text.Json.Serialization.JsonKnownNamingPolicy.SnakeCaseLower, WriteIndented = true, DefaultIgnoreCondition = global::System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull, ReadCommentHandling = global::System.Text.Json.JsonCommentHandling.Skip, AllowTrailingCommas = false, UnmappedMemberHandling = global::System.Text.Json.Serialization.JsonUnmappedMemberHandling.Disallow, RespectNullableAnnotations = true, RespectRequiredConstructorParameters = true)]
     [global::System.Text.Json.Serialization.JsonSerializable(typeof(global::Dorveto.Core.Data.ModelsDocument))]
     [global::System.Text.Json.Serialization.JsonSerializable(typeof(global::Dorveto.Core.Data.ReleasesDocument))]
     [global::System.Text.Json.Serialization.JsonSerializable(typeof(global::Dorveto.Core.Data.UpgradePathsDocument))]

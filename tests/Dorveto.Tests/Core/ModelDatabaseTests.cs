@@ -1,0 +1,58 @@
+using Dorveto.Core.Data;
+
+namespace Dorveto.Tests.Core;
+
+public class ModelDatabaseTests
+{
+    private const string Source =
+        """[{ "url": "https://docs.fortinet.com/document/fortigate/hardware", "title": "Guide", "verified_on": "2024-05-01" }]""";
+
+    internal static string Models(int schema = 1) => $$"""
+        { "schema_version": {{schema}}, "models": [ {
+            "id": "FG-60F", "display_name": "FortiGate 60F", "family": "FortiGate", "platform": "hardware",
+            "aliases": ["FG-60F-B"],
+            "interfaces": { "value": [ { "name": "wan1", "media": "RJ-45" }, { "name": "internal1", "media": "RJ-45" } ],
+                            "status": "verified", "sources": {{Source}} },
+            "has_disk": { "value": null, "status": "unverified", "sources": [], "note": "not documented" },
+            "default_switches": { "value": [ { "name": "internal", "members": ["internal1"] } ],
+                                  "status": "verified", "sources": {{Source}} } } ] }
+        """;
+
+    internal const string Releases = $$"""
+        { "schema_version": 1, "releases": [ {
+            "version": "7.4.3",
+            "build": { "value": "2573", "status": "verified", "sources": {{Source}} },
+            "release_date": { "value": null, "status": "unverified", "sources": [], "note": "not recorded" },
+            "supported_models": { "value": ["FG-60F"], "status": "verified", "sources": {{Source}} } } ] }
+        """;
+
+    internal const string Paths = """
+        { "schema_version": 1, "upgrade_paths": {
+            "official_tool_url": "https://docs.fortinet.com/upgrade-tool", "paths": [],
+            "published_in_consultable_form": { "value": null, "status": "unverified", "sources": [], "note": "tool only" } } }
+        """;
+
+    [Fact]
+    public void Load_reads_the_three_documents_through_the_context()
+    {
+        var db = ModelDatabase.Load(Models(), Releases, Paths);
+
+        var model = db.FindModel("fg-60f-b");
+        Assert.Equal("FG-60F", model!.Id);
+        Assert.Equal(["wan1", "internal1"], model.Interfaces.Value.Select(i => i.Name));
+        Assert.Equal(VerificationStatus.Unverified, model.HasDisk.Status);
+        Assert.Equal("2573", db.FindRelease("7.4.3")!.Build.Value);
+        Assert.Equal("https://docs.fortinet.com/upgrade-tool", db.UpgradePaths.OfficialToolUrl);
+    }
+
+    [Fact]
+    public void Load_refuses_an_unsupported_schema_version_and_unknown_members()
+    {
+        var version = Assert.Throws<DatabaseException>(() => ModelDatabase.Load(Models(2), Releases, Paths));
+        Assert.Contains("schema_version 2", version.Message);
+
+        var unknown = Assert.Throws<DatabaseException>(
+            () => ModelDatabase.Load(Models().Replace("\"family\"", "\"extra\": 1, \"family\""), Releases, Paths));
+        Assert.StartsWith("models.json: invalid JSON", unknown.Message);
+    }
+}
