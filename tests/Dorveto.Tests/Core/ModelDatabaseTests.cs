@@ -56,3 +56,38 @@ public class ModelDatabaseTests
         Assert.StartsWith("models.json: invalid JSON", unknown.Message);
     }
 }
+
+public class EmbeddedDatabaseTests
+{
+    [Fact]
+    public void LoadEmbedded_serves_models_and_their_releases_in_version_order()
+    {
+        var db = ModelDatabase.LoadEmbedded();
+
+        Assert.Equal("FortiGate 60F", db.FindModel("fg-60f")!.DisplayName);
+        var versions = db.ReleasesSupporting("FG-60F").Select(r => r.Version).ToList();
+        Assert.Equal(versions.OrderBy(FortiOsVersion.Parse), versions);
+        Assert.True(versions.Count >= 2);
+    }
+
+    [Fact]
+    public void Validator_reports_verified_without_source_and_unverified_with_value()
+    {
+        var models = Parse<ModelsDocument>(ModelDatabaseTests.Models()
+            .Replace("\"status\": \"unverified\", \"sources\": [], \"note\": \"not documented\"", "\"status\": \"unverified\", \"sources\": []")
+            .Replace("\"value\": null, \"status\": \"unverified\"", "\"value\": true, \"status\": \"unverified\""));
+        var releases = Parse<ReleasesDocument>(ModelDatabaseTests.Releases.Replace(
+            "\"value\": \"2573\", \"status\": \"verified\", \"sources\": [{ \"url\": \"https://docs.fortinet.com/document/fortigate/hardware\", \"title\": \"Guide\", \"verified_on\": \"2024-05-01\" }]",
+            "\"value\": \"2573\", \"status\": \"verified\", \"sources\": []"));
+        var paths = Parse<UpgradePathsDocument>(ModelDatabaseTests.Paths);
+
+        var errors = DatabaseValidator.Validate(models, releases, paths, new DateOnly(2025, 1, 1));
+
+        Assert.Contains("fortios-releases.json [7.4.3].build: verified but no source.", errors);
+        Assert.Contains("models.json [FG-60F].has_disk: unverified datum must not carry a value (no guessing).", errors);
+        Assert.Contains("models.json [FG-60F].has_disk: unverified without an explanatory note.", errors);
+    }
+
+    private static T Parse<T>(string json) =>
+        (T)System.Text.Json.JsonSerializer.Deserialize(json, typeof(T), DatabaseJsonContext.Default)!;
+}
