@@ -1,7 +1,3 @@
-using Dorveto.Core.Diff;
-using Dorveto.Core.Firewalls;
-using Dorveto.Core.Migration;
-
 namespace Dorveto.Features.Migration;
 
 /// <summary>

@@ -4,6 +4,14 @@ using DiffPlex.DiffBuilder.Model;
 
 namespace Dorveto.Features.Migration;
 
+public enum DiffLineKind
+{
+    Unchanged,
+    Added,
+    Removed,
+    Gap,
+}
+
 /// <summary>The content of one unified-diff line: what it is and its line numbers on each side.</summary>
 public sealed record DiffLine(DiffLineKind Kind, int? OldLine, int? NewLine, string Text);
 

@@ -128,7 +128,7 @@ public static partial class MigrationEngine
 
         var references = InterfaceReferenceFinder.Find(source.Document, sourcePhysical);
         var referenceCounts = sourcePhysical.ToDictionary(
-            n => n, n => references.Count(r => r.Interface == n && r.Kind is ReferenceKind.Structured or ReferenceKind.FullDefinition),
+            n => n, n => references.Count(r => r.Interface == n && r.Kind is ReferenceKind.BlockKey or ReferenceKind.Interface),
             StringComparer.Ordinal);
 
         var unmapped = new List<string>();
@@ -137,8 +137,8 @@ public static partial class MigrationEngine
             var destination = request.Mapping[name];
             switch (destination)
             {
-                // Only structured and full-definition references count here; possible references
-                // are reported separately as MIG-034.
+                // Only block keys and interface fields count here, not the port's own definition;
+                // possible references are reported separately as MIG-034.
                 case null when referenceCounts[name] > 0:
                     // Leaving a referenced interface untouched still renames
                     // the matching settings on the target, so configuration
@@ -181,7 +181,7 @@ public static partial class MigrationEngine
         // Possible references to interfaces that keep their name need no manual edit and are
         // skipped.
         foreach (var possible in references.Where(r =>
-            r.Kind == ReferenceKind.Possible && request.Mapping[r.Interface] != r.Interface))
+            r.Kind == ReferenceKind.Scoped && request.Mapping[r.Interface] != r.Interface))
         {
             // The line is what lets the rename fall back to a manual edit.
             mapping.Add(new MigrationFinding("MIG-034", FindingSeverity.Warning, [possible.Interface, possible.Path], possible.Line));
@@ -453,7 +453,7 @@ public static partial class MigrationEngine
             .Where(n => !targetNames.Contains(n)).ToHashSet(StringComparer.Ordinal);
         // Possible references are left out because they were only reported as warnings, for a
         // manual edit; structured ones that still name an old interface mean a rename was missed.
-        foreach (var reference in InterfaceReferenceFinder.Find(parsed, sourceNames).Where(r => r.Kind != ReferenceKind.Possible))
+        foreach (var reference in InterfaceReferenceFinder.Find(parsed, sourceNames).Where(r => r.Kind != ReferenceKind.Scoped))
         {
             findings.Add(new MigrationFinding(
                 "MIG-041", FindingSeverity.Error, [reference.Interface, reference.Path], reference.Line));

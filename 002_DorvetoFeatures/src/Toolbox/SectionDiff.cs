@@ -166,3 +166,27 @@ public static class SectionDiff
             }
     }
 }
+
+public enum SectionChangeKind
+{
+    Added,
+    Removed,
+    Changed,
+}
+
+/// <summary>One field that differs; a null side means the field is not set there.</summary>
+public sealed record FieldChange(string Field, string? Before, string? After);
+
+/// <summary>An object (or, with a null name, a section's own settings) added, removed or changed.</summary>
+public sealed record SectionChange(string? Scope, string Section, string? Name, SectionChangeKind Kind, IReadOnlyList<FieldChange> Fields)
+{
+    /// <summary>"scope › section › name", the parts that exist.</summary>
+    public string Location => string.Join(" › ", new[] { Scope, Section, Name }.Where(p => !string.IsNullOrEmpty(p)));
+}
+
+public sealed record SectionSummary(string? Scope, string Section, int Added, int Removed, int Changed);
+
+public sealed record SectionDiffResult(IReadOnlyList<SectionChange> Changes, IReadOnlyList<SectionSummary> Summaries)
+{
+    public bool Identical => Changes.Count == 0;
+}

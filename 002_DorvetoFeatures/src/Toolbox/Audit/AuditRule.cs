@@ -15,3 +15,11 @@ public sealed record AuditRule(
     public string Why(CultureInfo? c = null) => ToolText.Get(Id + ".Why", c);
     public string Fix(CultureInfo? c = null) => ToolText.Get(Id + ".Fix", c);
 }
+
+/// <summary>Ordered from low to high, so sorting by it puts the most serious last.</summary>
+public enum AuditSeverity
+{
+    Low,
+    Medium,
+    High,
+}

@@ -13,6 +13,16 @@ namespace Dorveto.Features.Toolbox.Import;
 /// A row-level problem. The number is 1-based and counts the header row, so it matches what the user
 /// sees when they open the file in a spreadsheet.
 /// </summary>
+/// <summary>The object table a CSV import fills.</summary>
+public enum ImportKind
+{
+    Address,
+    AddressGroup,
+    Service,
+    ServiceGroup,
+    Vip,
+}
+
 public sealed record ImportError(int Row, string Code, IReadOnlyList<string> Arguments)
 {
     public string Format(CultureInfo? c = null) => ToolText.Format(

@@ -2,6 +2,16 @@ using System.Globalization;
 
 namespace Dorveto.Features.Toolbox.Snippets;
 
+/// <summary>The snippet generators, one per kind.</summary>
+public enum SnippetKind
+{
+    Vlan,
+    Policy,
+    Vip,
+    StaticRoute,
+    LocalUser,
+}
+
 /// <summary>The result of a configuration snippet generator.</summary>
 /// <param name="Script">The generated script (empty on validation failure).</param>
 /// <param name="Errors">Validation errors, formatted later with <see cref="FormatErrors"/>.</param>

@@ -4,30 +4,6 @@ using Dorveto.Core.Config;
 
 namespace Dorveto.Features.Toolbox.Vpn;
 
-/// <summary>One VPN interface — an authored tunnel, a <c>dialup</c> server template, or an SD-WAN
-/// <c>overlay</c> — with its IKE identity and its child phase-2 selectors.</summary>
-public sealed record TunnelInfo(
-    string Vdom,
-    string Name,
-    string? BoundInterface,
-    string? Mode,
-    string? RemoteGateway,
-    string? IkeVersion,
-    string? Proposal,
-    string? DhGroups,
-    string? KeyLife,
-    string? AuthMethod,
-    IReadOnlyList<Phase2Info> Phase2);
-
-public sealed record Phase2Info(
-    string Name,
-    string? Proposal,
-    string? DhGroups,
-    string? Pfs,
-    string? KeyLifeSeconds,
-    string Source,
-    string Destination);
-
 /// <summary>
 /// The IPsec logic that has no place in the GUI: a selector is rebuilt from the firewall's named
 /// address objects (the config names them rather than inlining the networks), a tunnel on one side
@@ -42,7 +18,7 @@ public static class IpsecSummary
     public static IReadOnlyList<TunnelInfo> Tunnels(ConfigDocument doc)
     {
         List<TunnelInfo> tunnels = [];
-        foreach ((string vdom, ConfigContainer scope) in ConfigTables.VdomScopes(doc))
+        foreach ((string? vdom, ConfigContainer scope) in ConfigTables.VdomScopes(doc))
         {
             IReadOnlyDictionary<string, string> addresses = AddressMap(scope);
             IReadOnlyList<EditEntry> phase2 = [.. ConfigTables.Entries(scope, "vpn ipsec phase2-interface")];
