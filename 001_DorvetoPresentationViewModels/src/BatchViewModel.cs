@@ -204,7 +204,7 @@ public sealed class BatchViewModel : ObservableObject
             // "Simulate" writes nothing; the reports still need somewhere to be built.
             var outDir = _outputFolder ?? Path.GetTempPath();
             var ctx = new ReportContext("", "", MigrationWizardViewModel.AppVersion, DateTimeOffset.Now,
-                                        Loc.Instance.Culture, anonymize: true);
+                                        Loc.Instance.Culture);
 
             // This Progress is created on the UI thread, so its callback runs there and can set
             // the bound Progress property.

@@ -44,3 +44,12 @@ public sealed class MessageItem : ObservableObject
         f.Severity switch { FindingSeverity.Error => ItemSeverity.Error, FindingSeverity.Warning => ItemSeverity.Warning, _ => ItemSeverity.Info },
         f.Code, () => f.Format(Loc.Instance.Culture));
 }
+
+public enum ItemSeverity
+{
+    Info,
+    Warning,
+    Error,
+    Passed,
+    Failed,
+}

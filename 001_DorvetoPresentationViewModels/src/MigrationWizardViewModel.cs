@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Reflection;
+using InterfaceMapping = Dorveto.Features.Migration.InterfaceMapping;
 using System.Text;
 using Dorveto.Core.Config;
 using Dorveto.Core.Data;
@@ -151,7 +152,7 @@ public sealed class MigrationWizardViewModel : ObservableObject
         get
         {
             if (_sourceInspection is null) return Loc.T("Source.Summary.None");
-            if (_sourceInspection.Kind != ConfigFileKind.Configuration)
+            if (_sourceInspection.Kind != ConfigFileKind.FortiOsText)
                 return Loc.T("Source.Summary.Kind." + _sourceInspection.Kind);
             ConfigHeader? header = _sourceInspection.Header;
             if (header is null) return "";
@@ -167,7 +168,7 @@ public sealed class MigrationWizardViewModel : ObservableObject
     /// <summary>
     /// The source must be a configuration file with no error diagnostics.
     /// </summary>
-    public bool IsSourceReady => _sourceInspection is { Kind: ConfigFileKind.Configuration, HasErrors: false };
+    public bool IsSourceReady => _sourceInspection is { Kind: ConfigFileKind.FortiOsText, HasErrors: false };
 
     /// <summary>
     /// Each step has its own gate. The last step has no next step, so it always yields false.
@@ -205,7 +206,7 @@ public sealed class MigrationWizardViewModel : ObservableObject
             _sourceInspection = inspection;
             // A source profile exists only for a configuration file that produced a document.
             // Other kinds leave _source null, which disables the mapping commands.
-            _source = inspection is { Kind: ConfigFileKind.Configuration, Document: not null }
+            _source = inspection is { Kind: ConfigFileKind.FortiOsText, Document: not null }
                 ? SourceProfile.From(inspection)
                 : null;
             SourcePath = path;
@@ -485,10 +486,10 @@ public sealed class MigrationWizardViewModel : ObservableObject
     /// The timestamp is local time, and culture follows the current UI localization.
     /// </summary>
     private ReportContext ReportContext(string? outputPath) => new(
-        OriginalName: Path.GetFileName(_sourcePath ?? ""),
+        SourceName: Path.GetFileName(_sourcePath ?? ""),
         TargetName: outputPath is not null ? Path.GetFileName(outputPath) : Target.Label,
         AppVersion: AppVersion,
-        Timestamp: DateTimeOffset.Now,
+        GeneratedAt: DateTimeOffset.Now,
         Culture: Culture);
 
     public static string AppVersion =>
@@ -583,4 +584,14 @@ public sealed class MigrationWizardViewModel : ObservableObject
     }
 
     internal static CultureInfo Culture => Loc.Instance.Culture;
+}
+
+/// <summary>The wizard's steps, in order.</summary>
+public enum WizardStep
+{
+    Load,
+    PreChecks,
+    Mapping,
+    Transform,
+    Report,
 }

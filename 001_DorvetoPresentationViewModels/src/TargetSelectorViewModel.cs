@@ -138,7 +138,7 @@ public sealed class TargetSelectorViewModel : ObservableObject
     /// while database mode still needs BOTH a board and a version.
     /// </summary>
     public bool IsReady => IsBackupMode
-        ? _backup is { Kind: ConfigFileKind.Default, HasErrors: false }
+        ? _backup is { Kind: ConfigFileKind.FortiOsText, HasErrors: false }
         : _model is not null && _version is not null;
     /// <summary>
     /// In backup mode a board chosen on the other tab still takes precedence over the backup's
@@ -191,7 +191,7 @@ public sealed class TargetSelectorViewModel : ObservableObject
         Diagnostics.Clear();
         // Info-level diagnostics are dropped so the list shows only what needs the operator's
         // attention.
-        foreach (var d in inspection.Diagnostics.Where(d => d.Severity != ConfigSeverities.Info))
+        foreach (var d in inspection.Diagnostics.Where(d => d.Severity != DiagnosticSeverity.Info))
             Diagnostics.Add(MessageItem.From(d));
 
         // A freshly loaded backup wins the radio - loading it is an explicit act.

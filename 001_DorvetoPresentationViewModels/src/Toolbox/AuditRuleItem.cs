@@ -21,11 +21,11 @@ public sealed class AuditRuleItem
         // Severity text comes from the feature's own text table in the passed culture, not from
         // the UI localizer.
         SeverityText = Dorveto.Features.Toolbox.ToolText.Get("Severity." + rule.Severity, culture);
-        // Any finding fails the card; only Critical rules show as Failed, every other severity as
+        // Any finding fails the card; only High rules show as Failed, every other severity as
         // Warning.
         ItemSeverity = findings.Count == 0
             ? ItemSeverity.Passed
-            : rule.Severity == AuditSeverity.Critical ? ItemSeverity.Failed : ItemSeverity.Warning;
+            : rule.Severity == AuditSeverity.High ? ItemSeverity.Failed : ItemSeverity.Warning;
         Passed = findings.Count == 0;
         Title = rule.Title(culture);
         Why = rule.Why(culture);

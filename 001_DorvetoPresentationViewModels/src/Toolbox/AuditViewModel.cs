@@ -49,9 +49,9 @@ public sealed class AuditViewModel : ObservableObject
     public int Score => _report?.Score ?? 0;
     public string ScoreText => _report is null ? "" : Loc.F("Audit.Score", _report.Score);
     public string SummaryText => _report is null ? Loc.T("Audit.LoadFirst")
-        : Loc.F("Audit.Summary", _report.FailedRules.Count(r => r.Severity == AuditSeverity.Critical),
-            _report.FailedRules.Count(r => r.Severity == AuditSeverity.Warning),
-            _report.FailedRules.Count(r => r.Severity == AuditSeverity.Advisory),
+        : Loc.F("Audit.Summary", _report.FailedRules.Count(r => r.Severity == AuditSeverity.High),
+            _report.FailedRules.Count(r => r.Severity == AuditSeverity.Medium),
+            _report.FailedRules.Count(r => r.Severity == AuditSeverity.Low),
             _report.PassedRules.Count());
 
     public bool ShowPassed

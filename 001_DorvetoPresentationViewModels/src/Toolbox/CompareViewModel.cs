@@ -109,8 +109,8 @@ public sealed class CompareViewModel : ObservableObject
         Summary = Loc.F("Compare.Summary",
             _result.Changes.Count(c => c.Kind == SectionChangeKind.Added),
             _result.Changes.Count(c => c.Kind == SectionChangeKind.Removed),
-            _result.Changes.Count(c => c.Kind == SectionChangeKind.Modified),
-            _result.Sections.Count);
+            _result.Changes.Count(c => c.Kind == SectionChangeKind.Changed),
+            _result.Summaries.Count);
 
         foreach (var change in _result.Changes)
         {

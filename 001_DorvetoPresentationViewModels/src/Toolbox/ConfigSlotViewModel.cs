@@ -56,7 +56,7 @@ public sealed class ConfigSlotViewModel : ObservableObject
     /// Loaded means the inspection found a configuration and parsed a document; any other file kind
     /// is present but unusable.
     /// </summary>
-    public bool IsLoaded => _inspection is { Kind: ConfigFileKind.Configuration, Document: not null };
+    public bool IsLoaded => _inspection is { Kind: ConfigFileKind.FortiOsText, Document: not null };
 
     public string Summary
     {
@@ -85,7 +85,7 @@ public sealed class ConfigSlotViewModel : ObservableObject
         Path = path;
         Diagnostics.Clear();
         foreach (var d in inspection.Diagnostics)
-            if (d.Severity != ConfigDiagnosticSeverity.Info)
+            if (d.Severity != DiagnosticSeverity.Info)
                 Diagnostics.Add(MessageItem.From(d));
         Raise();
     }

@@ -13,7 +13,7 @@ namespace Dorveto.Presentation.ViewModels.Toolbox;
 /// <summary>
 /// "What differs between two configs?" — the VPN tab. The local config's IPsec tunnels are
 /// tabled, unset values shown as Default, and — when both configs are loaded — the paired
-/// tunnels are compared (Match / Mismatch / Missing).
+/// tunnels are compared (Match / Mismatch / Unknown).
 /// </summary>
 public sealed class VpnViewModel : ObservableObject
 {
@@ -65,12 +65,12 @@ public sealed class VpnViewModel : ObservableObject
             foreach (var (a, b) in pairs)
             foreach (var check in IpsecSummary.Compare(a, b).Checks)
             {
-                // Mismatch counts as an error and Missing as a warning; any other result,
+                // Mismatch counts as an error and Unknown as a warning; any other result,
                 // including Match, is informational.
                 var severity = check.Result switch
                 {
                     VpnCheckResult.Mismatch => ItemSeverity.Error,
-                    VpnCheckResult.Missing => ItemSeverity.Warning,
+                    VpnCheckResult.Unknown => ItemSeverity.Warning,
                     _ => ItemSeverity.Info,
                 };
                 Checks.Add(new VpnCheckRow($"{a.Name} ↔ {b.Name}", check.Parameter,
@@ -84,7 +84,7 @@ public sealed class VpnViewModel : ObservableObject
                 ? Loc.T("Vpn.NoPairs")
                 : Loc.F("Vpn.PairSummary", pairs.Count,
                     Checks.Count(c => c.Result == VpnCheckResult.Mismatch),
-                    Checks.Count(c => c.Result == VpnCheckResult.Missing));
+                    Checks.Count(c => c.Result == VpnCheckResult.Unknown));
         }
         else
         {
@@ -129,33 +129,33 @@ public sealed class AnonymizeViewModel : ObservableObject
     public bool PrivateIps
     {
         get => _privateIps;
-        // Only a real change (Set returns true) starts a rerun; the task is discarded on purpose
+        // Only a real change (Set returns true) starts a rerun; the run is not awaited on purpose
         // because RunAsync guards itself with the version counter.
-        set { if (Set(ref _privateIps, value)) _ = ToolOutput.Run(RunAsync); }
+        set { if (Set(ref _privateIps, value)) ToolOutput.Run(RunAsync); }
     }
 
     public bool Hostnames
     {
         get => _hostnames;
-        set { if (Set(ref _hostnames, value)) _ = ToolOutput.Run(RunAsync); }
+        set { if (Set(ref _hostnames, value)) ToolOutput.Run(RunAsync); }
     }
 
     public bool Users
     {
         get => _users;
-        set { if (Set(ref _users, value)) _ = ToolOutput.Run(RunAsync); }
+        set { if (Set(ref _users, value)) ToolOutput.Run(RunAsync); }
     }
 
     public bool Comments
     {
         get => _comments;
-        set { if (Set(ref _comments, value)) _ = ToolOutput.Run(RunAsync); }
+        set { if (Set(ref _comments, value)) ToolOutput.Run(RunAsync); }
     }
 
     public bool Emails
     {
         get => _emails;
-        set { if (Set(ref _emails, value)) _ = ToolOutput.Run(RunAsync); }
+        set { if (Set(ref _emails, value)) ToolOutput.Run(RunAsync); }
     }
 
     public string? MapPath
@@ -173,10 +173,10 @@ public sealed class AnonymizeViewModel : ObservableObject
 
     public string Stats => _result is null
         ? Loc.T("Anonymize.LoadFirst")
-        : Loc.F("Anonymize.Stats", _result.Count(AnonCategory.Ip) + _result.Count(AnonCategory.PrivateIp),
-            _result.Count(AnonCategory.Name), _result.Count(AnonCategory.Comment),
-            _result.Count(AnonCategory.User), _result.Count(AnonCategory.Username),
-            _result.Count(AnonCategory.Opaque));
+        : Loc.F("Anonymize.Stats", _result.Count(AnonCategory.PublicIp) + _result.Count(AnonCategory.PrivateIp),
+            _result.Count(AnonCategory.Hostname), _result.Count(AnonCategory.Comment),
+            _result.Count(AnonCategory.User), _result.Count(AnonCategory.Email),
+            _result.Count(AnonCategory.Secret));
 
     public bool MapSaved
     {
@@ -206,7 +206,7 @@ public sealed class AnonymizeViewModel : ObservableObject
         _dialogs = dialogs;
         Config = new ConfigSlotViewModel(dialogs, "Anonymize.Pick");
         RestoreSource = new ConfigSlotViewModel(dialogs, "Anonymize.PickAnonymized");
-        Config.Changed += (_, _) => _ = ToolOutput.Run(RunAsync);
+        Config.Changed += (_, _) => ToolOutput.Run(RunAsync);
 
         // The output can only be saved after the map for this same result is saved, so every
         // anonymized file on disk has a map that restores it.
@@ -427,7 +427,7 @@ public sealed class SnippetsViewModel : ObservableObject
         var result = _kind switch
         {
             SnippetKind.Vlan => SnippetGenerator.Vlan(new VlanInput(Name.Trim(), Interface.Trim(), Int(VlanId, 0),
-                IpCidr, Vdom.Trim(), AllowAccess, N(Alias), AddressAlias: "lan")),
+                IpCidr, Vdom.Trim(), AllowAccess, N(Alias), Role: "lan")),
             SnippetKind.Policy => SnippetGenerator.Policy(new PolicyInput(Name.Trim(), SrcIntf, DstIntf,
                 SrcAddr, DstAddr, Service, Action, Nat, Schedule.Trim(), LogTraffic, N(Comment))),
             SnippetKind.Vip => SnippetGenerator.Vip(new VipInput(Name.Trim(), ExtIntf.Trim(), ExtIp.Trim(),
@@ -441,7 +441,7 @@ public sealed class SnippetsViewModel : ObservableObject
         // Errors are formatted in the current UI culture.
         foreach (var error in result.FormatErrors(Loc.Instance.Culture)) Errors.Add(error);
         // The header lines identify where the script came from.
-        Script = result.Ok ? ToolOutput.ScriptHeaderLines("Nav.Snippets") + result.Script : "";
+        Script = result.Ok ? ToolOutput.ScriptHeaderLines("Nav.Snippets", null) + result.Script : "";
     }
 
     /// <summary>

@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Data;
 using Dorveto.Core.Config;
-using Dorveto.Features.Toolbox.Da;
 using Dorveto.Features.Toolbox.Export;
 using Dorveto.Features.Toolbox.Import;
 using Dorveto.Features.Toolbox.Vpn;
