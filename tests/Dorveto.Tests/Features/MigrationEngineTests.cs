@@ -8,7 +8,8 @@ public class MigrationEngineTests
 {
     internal const string Source =
         "#config-version=FG100F-7.4.3-FW-build2573-240201:opmode=0:vdom=0:user=admin\n" +
-        "config system global\n    set hostname \"edge\"\nend\n" +
+        "config system global\n    set hostname \"edge\"\n    set alias \"edge\"\n    set timezone 04\n" +
+        "    set admin-sport 8443\n    set admintimeout 5\n    set gui-theme mariner\nend\n" +
         "config system interface\n" +
         "    edit \"port1\"\n        set ip 192.168.1.1 255.255.255.0\n        set type physical\n    next\n" +
         "    edit \"port2\"\n        set ip 10.0.0.1 255.255.255.0\n        set type physical\n    next\n" +
