@@ -1,8 +1,8 @@
 using System.Net;
-using System.Net.Http.Json;
 using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Cryptography;
+using System.Text.Json;
 using Dorveto.Features.Toolbox;
 
 namespace Dorveto.Lan;
@@ -85,10 +85,11 @@ public sealed class LanBackupClient
         using var message = request.Protection == BackupProtection.EncryptedFortiOs801
             ? new HttpRequestMessage(HttpMethod.Post, uri)
             {
-                Content = JsonContent.Create(new Dictionary<string, string?>
+                // A buffered body carries a Content-Length, which small embedded servers expect.
+                Content = new StringContent(JsonSerializer.Serialize(new Dictionary<string, string?>
                 {
                     ["scope"] = scope, ["vdom"] = request.Vdom, ["password"] = request.BackupPassword,
-                }),
+                }), System.Text.Encoding.UTF8, "application/json"),
             }
             : new HttpRequestMessage(HttpMethod.Get, uri + "?scope=" + scope
                 + (request.Vdom is null ? "" : "&vdom=" + Uri.EscapeDataString(request.Vdom)));

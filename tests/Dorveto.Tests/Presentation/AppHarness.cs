@@ -51,6 +51,7 @@ internal sealed class TestDialogs : IDialogService
     public List<string> Infos { get; } = [];
     public List<string> Errors { get; } = [];
     public List<string?> Suggested { get; } = [];
+    public List<string> Asked { get; } = [];
 
     public string? OpenFile(string title, string filter) => Answers.TryDequeue(out var a) ? a : null;
     public IReadOnlyList<string> OpenFiles(string title, string filter) => [.. Answers.Where(a => a is not null).Select(a => a!)];
@@ -58,7 +59,11 @@ internal sealed class TestDialogs : IDialogService
     public string? PickFolder(string title) => OpenFile(title, "");
     public void ShowInfo(string message) => Infos.Add(message);
     public void ShowError(string message) => Errors.Add(message);
-    public bool Confirm(string message) => Confirms.TryDequeue(out var c) && c;
+    public bool Confirm(string message)
+    {
+        Asked.Add(message);
+        return Confirms.TryDequeue(out var c) && c;
+    }
 }
 
 internal sealed class TestShell : IShell
