@@ -1,0 +1,5 @@
+using System.Windows.Controls;
+
+namespace Dorveto.App.Views;
+
+public partial class MigrationView : UserControl { public MigrationView() { InitializeComponent(); } }

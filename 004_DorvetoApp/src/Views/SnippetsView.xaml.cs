@@ -1,0 +1,5 @@
+using System.Windows.Controls;
+
+namespace Dorveto.App.Views;
+
+public partial class SnippetsView : UserControl { public SnippetsView() { InitializeComponent(); } }
