@@ -155,7 +155,7 @@ public sealed class SeverityToBrushConverter : IValueConverter
 		=> value is ItemSeverity severity
 			? severity switch
 			{
-				ItemSeverity.Error => Error,
+				ItemSeverity.Error or ItemSeverity.Failed => Error,
 				ItemSeverity.Warning => Warning,
 				_ => Info,
 			}

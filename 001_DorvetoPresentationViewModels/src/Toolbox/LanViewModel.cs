@@ -110,11 +110,11 @@ public sealed class LanViewModel : ObservableObject
     {
         _settings.LanFeatureEnabled = false;
         _store.Save(_settings);
-        // The secrets are dropped when the feature is disabled, but SecretsCleared is raised only
-        // in DownloadAsync.
+        // The secrets are dropped when the feature is disabled, and the view is told to clear them.
         _token = "";
         _backupPassword = "";
         RaiseEnabled();
+        SecretsCleared?.Invoke(this, EventArgs.Empty);
     }
 
     private void RaiseEnabled()

@@ -6,10 +6,10 @@ public sealed class UnsafeOutputException(string message) : IOException(message)
 /// <summary>Output naming and writing that never replaces an input.</summary>
 public static class SafeOutput
 {
-    /// <summary>"core.conf" for target "FG-60F" gives "core_FG-60F.conf", beside the source or in <paramref name="directory"/>.</summary>
-    public static string SuggestName(string source, string label, string? directory = null)
+    /// <summary>"core.conf" for target "FG-60F" gives "core_FG-60F.conf", beside the source or in <paramref name="directory"/>; no label gives "target".</summary>
+    public static string SuggestName(string source, string? label, string? directory = null)
     {
-        string safeLabel = string.Concat(label.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c));
+        string safeLabel = string.Concat((label ?? "target").Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c));
         string extension = Path.GetExtension(source) is { Length: > 0 } e ? e : ".conf";
         return Path.Combine(directory ?? Path.GetDirectoryName(source) ?? "",
             $"{Path.GetFileNameWithoutExtension(source)}_{safeLabel}{extension}");

@@ -57,6 +57,10 @@ public class LanPageTests
         await run;
         Assert.Equal(Loc.T("Lan.Cancelled"), lan.Status);
         Assert.Empty(app.Failures);
+
+        cleared = 0;
+        lan.DisableCommand.Execute();
+        Assert.Equal(1, cleared);
     }
 }
 

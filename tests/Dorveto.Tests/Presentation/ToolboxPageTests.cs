@@ -223,10 +223,12 @@ public class ToolboxPageTests
         var app = new AppHarness();
         var anon = app.Page<AnonymizeViewModel>("anonymize");
         string original = Header + "config system global\n    set hostname \"edge-01\"\nend\n" +
-            "config system interface\n    edit \"wan1\"\n        set ip 198.51.100.7 255.255.255.0\n        set description \"uplink of ACME\"\n    next\nend\n";
+            "config system interface\n    edit \"wan1\"\n        set ip 198.51.100.7 255.255.255.0\n        set description \"uplink of ACME\"\n    next\nend\n" +
+            "config user local\n    edit \"jdoe\"\n    next\nend\nconfig user group\n    edit \"staff\"\n        set member \"jdoe\"\n    next\nend\n";
         await Load(app, anon.Config, "edge.conf", original);
         await AppHarness.Until(() => anon.Preview.Length > 0);
         Assert.DoesNotContain("198.51.100.7", anon.Preview);
+        Assert.DoesNotContain("jdoe", anon.Preview);
         Assert.NotEqual(Loc.T("Anonymize.LoadFirst"), anon.Stats);
 
         anon.SetPassword("short", "short");

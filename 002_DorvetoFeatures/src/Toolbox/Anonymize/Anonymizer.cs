@@ -122,7 +122,7 @@ public static partial class Anonymizer
             Entries.Add(entry);
             // Only whole-value names are indexed; the first entry for a value wins if it appears
             // under both categories.
-            if (category is AnonCategory.Email or AnonCategory.Hostname)
+            if (category is AnonCategory.Email or AnonCategory.Hostname or AnonCategory.User)
                 _names.TryAdd(value, entry);
             return alias;
         }

@@ -15,10 +15,9 @@ public static class XlsxWriter
             var sheets = new StringBuilder();
             var rels = new StringBuilder();
             var types = new StringBuilder();
-            var names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             for (int i = 1; i <= tables.Count; i++)
             {
-                sheets.Append($"<sheet name=\"{X(SheetName(tables[i - 1].Name, i, names))}\" sheetId=\"{i}\" r:id=\"rId{i}\"/>");
+                sheets.Append($"<sheet name=\"{X(tables[i - 1].Name)}\" sheetId=\"{i}\" r:id=\"rId{i}\"/>");
                 rels.Append($"<Relationship Id=\"rId{i}\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/worksheet\" Target=\"worksheets/sheet{i}.xml\"/>");
                 types.Append($"<Override PartName=\"/xl/worksheets/sheet{i}.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.worksheet+xml\"/>");
                 Entry(zip, $"xl/worksheets/sheet{i}.xml", Sheet(tables[i - 1]));
@@ -53,18 +52,6 @@ public static class XlsxWriter
             sb.Append("</row>");
         }
         return sb.Append("</sheetData></worksheet>").ToString();
-    }
-
-    /// <summary>Excel's rules: at most 31 characters, none of []:*?/\, unique in the workbook.</summary>
-    private static string SheetName(string name, int index, HashSet<string> used)
-    {
-        string clean = string.Concat(name.Where(c => "[]:*?/\\".IndexOf(c) < 0 && !char.IsControl(c))).Trim('\'', ' ');
-        if (clean.Length == 0) clean = "Sheet" + index;
-        if (clean.Length > 31) clean = clean[..31];
-        string candidate = clean;
-        for (int n = 2; !used.Add(candidate); n++)
-            candidate = clean[..Math.Min(clean.Length, 31 - $" ({n})".Length)] + $" ({n})";
-        return candidate;
     }
 
     private static string X(string text) => SecurityElement.Escape(
