@@ -89,10 +89,10 @@ public sealed class FirewallStub : IDisposable
     private (int Status, string Text) Answer(string method, string target, Dictionary<string, string> headers, string body)
     {
         if (!headers.TryGetValue("authorization", out var auth) || auth != "Bearer " + _token)
-            return (401, """{"status":"error","http_status":401}""");
+            return Error(401);
         string[] parts = target.Split('?', 2);
         if (parts[0] != "/api/v2/monitor/system/config/backup" || method is not ("GET" or "POST"))
-            return (404, """{"status":"error","http_status":404}""");
+            return Error(404);
         var query = (parts.Length > 1 ? parts[1] : "").Split('&', StringSplitOptions.RemoveEmptyEntries)
             .Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => Uri.UnescapeDataString(p.Length > 1 ? p[1] : ""));
         if (method == "POST")
@@ -101,7 +101,7 @@ public sealed class FirewallStub : IDisposable
             query = json.RootElement.EnumerateObject().Where(p => p.Value.ValueKind == JsonValueKind.String)
                 .ToDictionary(p => p.Name, p => p.Value.GetString()!);
             if (!query.TryGetValue("password", out var password) || password.Length < 8)
-                return (400, """{"status":"error","http_status":400}""");
+                return Error(400);
         }
         string text = File.ReadAllText(_configPath);
         if (query.GetValueOrDefault("scope", "global") == "global")
@@ -109,13 +109,15 @@ public sealed class FirewallStub : IDisposable
         string vdom = query.GetValueOrDefault("vdom", "");
         var doc = ConfigParser.Parse(text);
         if (!doc.IsMultiVdom)
-            return vdom == "root" ? (200, text) : (404, """{"status":"error","http_status":404}""");
+            return vdom == "root" ? (200, text) : Error(404);
         // A VDOM may be declared in one "config vdom" block and configured in a later one.
         var entries = doc.VdomScopes().Where(s => s.Name == vdom).Select(s => s.Scope.ToText()).ToList();
         return entries.Count == 0
-            ? (404, """{"status":"error","http_status":404}""")
+            ? Error(404)
             : (200, string.Concat(doc.Header?.Lines.Select(l => l.Raw) ?? []) + "config vdom\n" + string.Concat(entries) + "end\n");
     }
+
+    private static (int Status, string Text) Error(int status) => (status, $$"""{"status":"error","http_status":{{status}}}""");
 
     private static async Task<(string, string, Dictionary<string, string>, string)> ReadRequest(Stream stream)
     {

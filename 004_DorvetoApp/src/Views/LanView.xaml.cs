@@ -22,7 +22,7 @@ public partial class LanView : UserControl
 	/// <summary>The secrets are never bound; they are handed to the view model on each change.</summary>
 	private void OnSecretChanged(object sender, RoutedEventArgs e) => _vm?.SetSecrets(Token.Password, BackupPassword.Password);
 
-	/// <summary>The view model dropped the secrets after an attempt, so the boxes are emptied too.</summary>
+	/// <summary>The view model dropped the secrets after an attempt or on disable, so the boxes are emptied too.</summary>
 	private void OnSecretsCleared(object? sender, EventArgs e)
 	{
 		Token.Clear();

@@ -9,10 +9,6 @@ using Dorveto.Core.Config;
 
 namespace Dorveto.Features.Toolbox.Import;
 
-/// <summary>
-/// A row-level problem. The number is 1-based and counts the header row, so it matches what the user
-/// sees when they open the file in a spreadsheet.
-/// </summary>
 /// <summary>The object table a CSV import fills.</summary>
 public enum ImportKind
 {
@@ -23,6 +19,10 @@ public enum ImportKind
     Vip,
 }
 
+/// <summary>
+/// A row-level problem. The number is 1-based and counts the header row, so it matches what the user
+/// sees when they open the file in a spreadsheet.
+/// </summary>
 public sealed record ImportError(int Row, string Code, IReadOnlyList<string> Arguments)
 {
     public string Format(CultureInfo? c = null) => ToolText.Format(
