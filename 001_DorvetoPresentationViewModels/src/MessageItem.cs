@@ -2,7 +2,8 @@
  * Turns a parse diagnostic or a migration finding into one display row with a severity, a code and
  * a text function. Text calls that function on every read. Each item listens to
  * Loc.Instance.PropertyChanged and announces Text as changed, so bound views read it again in the
- * current culture.
+ * current culture. It listens through a weak reference, so a list that is rebuilt lets its old
+ * items go.
  */
 using Dorveto.Core.Config;
 using Dorveto.Features.Migration;
@@ -25,8 +26,16 @@ public sealed class MessageItem : ObservableObject
         Code = code;
         _text = text;
 
-        // Any property change on Loc.Instance re-announces Text, not only a change of culture.
-        Loc.Instance.PropertyChanged += (_, _) => OnPropertyChanged(nameof(Text));
+        // Any property change on Loc.Instance re-announces Text, not only a change of culture. Once
+        // the item is collected, the handler removes itself.
+        var item = new WeakReference<MessageItem>(this);
+        System.ComponentModel.PropertyChangedEventHandler? handler = null;
+        handler = (_, _) =>
+        {
+            if (item.TryGetTarget(out MessageItem? live)) live.OnPropertyChanged(nameof(Text));
+            else Loc.Instance.PropertyChanged -= handler;
+        };
+        Loc.Instance.PropertyChanged += handler;
     }
 
     public ItemSeverity Severity { get; }

@@ -35,6 +35,7 @@ public sealed class MigrationWizardViewModel : ObservableObject
     private bool _busy;
     private bool _showAllDiff;
     private int _analysisVersion;
+    private int _diffVersion;
     private bool _suppressRowEvents;
 
     public MigrationWizardViewModel(
@@ -332,7 +333,8 @@ public sealed class MigrationWizardViewModel : ObservableObject
     private void RebuildPorts()
     {
         // Remember what the user already decided when we rebuild the lists, so that
-        // changing the target settings does not clobber an in-progress mapping.
+        // changing the target settings does not clobber an in-progress mapping. A port falls back
+        // to the same-named target only when no other row already held that target.
         Dictionary<string, string?> prior = SourcePorts.ToDictionary(s => s.Name, s => s.Target, StringComparer.Ordinal);
 
         SourcePorts.Clear();
@@ -353,7 +355,7 @@ public sealed class MigrationWizardViewModel : ObservableObject
             var row = new SourcePortItem(port.Name, analysis.UsageCount.GetValueOrDefault(port.Name));
             row.Target = prior.TryGetValue(port.Name, out string? previous) && previous is not null && targetNames.Contains(previous)
                 ? previous
-                : targetNames.Contains(port.Name) ? port.Name : null;
+                : targetNames.Contains(port.Name) && !prior.ContainsValue(port.Name) ? port.Name : null;
             row.PropertyChanged += OnSourcePortChanged;
             SourcePorts.Add(row);
         }
@@ -366,6 +368,8 @@ public sealed class MigrationWizardViewModel : ObservableObject
         TargetProfile? target = Target.BuildProfile();
         if (_source is null || target is null)
         {
+            // A new version number drops any analysis still running for the earlier inputs.
+            _analysisVersion++;
             _analysis = null;
             Publish();
             return;
@@ -469,6 +473,8 @@ public sealed class MigrationWizardViewModel : ObservableObject
 
     private async Task RefreshDiffAsync()
     {
+        // As with the analysis, only the newest refresh may fill the rows.
+        int version = ++_diffVersion;
         DiffRows.Clear();
         string? output = _result?.OutputText;
         if (output is null) return;
@@ -479,6 +485,7 @@ public sealed class MigrationWizardViewModel : ObservableObject
         int context = _showAllDiff ? -1 : 3;
         IReadOnlyList<SideBySideRow> rows = await Task.Run(
             () => ConfigDiff.SideBySideRows(before, output, context));
+        if (version != _diffVersion) return;
         foreach (SideBySideRow row in rows) DiffRows.Add(row);
     }
 
@@ -555,6 +562,7 @@ public sealed class MigrationWizardViewModel : ObservableObject
         _request = null;
         SavedPath = null;
         SourceDiagnostics.Clear();
+        _diffVersion++;
         DiffRows.Clear();
         Changes.Clear();
         Validation.Clear();

@@ -262,6 +262,8 @@ public sealed class AnonymizeViewModel : ObservableObject
         // discarded without touching state.
         if (version != _version) return;
         _result = result;
+        // A map saved while this run was working belongs to the earlier result.
+        MapSaved = false;
         OnPropertyChanged(nameof(Preview));
         OnPropertyChanged(nameof(Stats));
         SaveMapCommand.RaiseCanExecuteChanged();

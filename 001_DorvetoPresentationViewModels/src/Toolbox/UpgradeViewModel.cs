@@ -69,6 +69,8 @@ public sealed class UpgradeViewModel : ObservableObject
     public void UpdateDatabase(ModelDatabase db)
     {
         _db = db;
+        OnPropertyChanged(nameof(PathStatus));
+        OnPropertyChanged(nameof(ToolUrl));
         var model = _model?.Id;
         Models.Clear();
         foreach (var m in db.Models.OrderBy(m => m.Id, System.StringComparer.Ordinal)) Models.Add(m);

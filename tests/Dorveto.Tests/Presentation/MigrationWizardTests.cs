@@ -45,6 +45,10 @@ public class MigrationWizardTests
         Assert.True(wizard.HasBlockingMapping);
         Assert.Equal(["port1", "port2"], wizard.SourcePorts.Where(p => p.IsBlocking).Select(p => p.Name));
         Assert.Contains(wizard.MappingFindings, m => m.Code == "MIG-021");
+        var replaced = new WeakReference(wizard.MappingFindings[0]);
+        await wizard.ReanalyzeAsync();
+        GC.Collect();
+        Assert.False(replaced.IsAlive);
 
         await MapAndMigrate(wizard);
 
@@ -92,9 +96,11 @@ public class MigrationWizardTests
         string template = Path.Combine(app.Folder, "edge.swmap.json");
         app.Dialogs.Answers.Enqueue(template);
         wizard.SaveTemplateCommand.Execute();
-
+        wizard.UnmapCommand.Execute(wizard.SourcePorts[0]);
         wizard.NewCommand.Execute();
         Assert.Empty(wizard.SourcePorts);
+        await Task.Delay(300);
+        Assert.Empty(wizard.PreChecks.Concat(wizard.MappingFindings));
         app.Dialogs.Answers.Enqueue(source);
         await wizard.BrowseSourceCommand.ExecuteAsync();
         app.Dialogs.Answers.Enqueue(template);
@@ -104,6 +110,15 @@ public class MigrationWizardTests
         app.Dialogs.Answers.Enqueue(app.Write("bad.swmap.json", "{ \"name\": "));
         wizard.LoadTemplateCommand.Execute();
         Assert.Equal([Loc.T("Error.TemplateInvalid")], app.Dialogs.Errors);
+
+        string port2 = app.Write("port2.conf", MigrationEngineTests.TargetBackup.Replace("wan1", "port2"));
+        app.Dialogs.Answers.Enqueue(port2);
+        await wizard.BrowseTargetCommand.ExecuteAsync();
+        wizard.UnmapCommand.Execute(wizard.SourcePorts[1]);
+        wizard.Map("port1", "port2");
+        app.Dialogs.Answers.Enqueue(port2);
+        await wizard.BrowseTargetCommand.ExecuteAsync();
+        Assert.Equal(["port2", null, null], wizard.SourcePorts.Select(p => p.Target));
     }
 
     [Fact]

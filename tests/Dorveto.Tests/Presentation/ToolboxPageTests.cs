@@ -244,6 +244,11 @@ public class ToolboxPageTests
         app.Dialogs.Answers.Enqueue(output);
         anon.SaveOutputCommand.Execute();
         Assert.DoesNotContain("edge-01", File.ReadAllText(output));
+        anon.Comments = !anon.Comments;
+        app.Dialogs.Answers.Enqueue(map);
+        anon.SaveMapCommand.Execute();
+        await Task.Delay(300);
+        Assert.False(anon.SaveOutputCommand.CanExecute());
 
         app.Dialogs.Answers.Enqueue(output);
         await anon.RestoreSource.BrowseCommand.ExecuteAsync();
