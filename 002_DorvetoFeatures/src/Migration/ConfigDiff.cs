@@ -64,7 +64,8 @@ public static class ConfigDiff
     /// everything.</summary>
     public static IReadOnlyList<DiffLine> Unified(string before, string after, int context = 3)
     {
-        var model = InlineDiffBuilder.Diff(before, after);
+        // Whitespace counts, as in the side-by-side view.
+        var model = InlineDiffBuilder.Diff(before, after, ignoreWhiteSpace: false);
         var lines = new List<DiffLine>(model.Lines.Count);
         // Counters start at 0 and are pre-incremented, so line numbers are 1-based; each side
         // advances only on the lines it contains.

@@ -216,18 +216,18 @@ public static partial class MigrationEngine
             .Where(kv => kv.Value is not null && kv.Value != kv.Key)
             .ToDictionary(kv => kv.Key, kv => kv.Value!, StringComparer.Ordinal);
 
+        // Unused definitions are removed before the renames, so a port renamed to the name of an
+        // unused one is never the entry that goes.
+        var removed = analysis.UnusedUnmapped.Where(name => RemoveDefinition(document, name)).ToList();
         var changed = RenameInterfaces(document, renames);
         foreach (var (from, to) in renames)
         {
             notes.Add(MigrationFinding.Info("MIG-031", from, to, changed.GetValueOrDefault(from).ToString(CultureInfo.InvariantCulture)));
         }
 
-        foreach (var name in analysis.UnusedUnmapped)
+        foreach (var name in removed)
         {
-            if (RemoveDefinition(document, name))
-            {
-                notes.Add(MigrationFinding.Info("MIG-032", name));
-            }
+            notes.Add(MigrationFinding.Info("MIG-032", name));
         }
 
         // Sections are removed only when the missing disk is verified, not merely reported; an

@@ -66,6 +66,10 @@ public class MigrationEngineTests
         Assert.Contains(analysis.MappingFindings, f => f.Code == "MIG-021" && f.Arguments[0] == "port9");
         Assert.Contains(result.Changes, f => f.Code == "MIG-032" && f.Arguments[0] == "port9");
         Assert.DoesNotContain("port9", result.OutputText);
+
+        var onto = new MigrationRequest(request.Source, TargetProfile.FromDefaultBackup(Inspect(TargetBackup.Replace("wan1", "port9")), null),
+            new InterfaceMapping { ["port1"] = "port9", ["port2"] = "internal1" });
+        Assert.Contains("edit \"port9\"\n        set ip 192.168.1.1", MigrationEngine.Run(onto).OutputText);
     }
 
     [Fact]

@@ -215,6 +215,11 @@ public class ToolboxPageTests
         Assert.Equal(ItemSeverity.Error, vpn.Checks.Single(c => c.Parameter == "phase1 keylife").Severity);
         Assert.Equal(ItemSeverity.Info, vpn.Checks.Single(c => c.Parameter == "phase2 to-b-p2 selectors").Severity);
         Assert.Equal(ItemSeverity.Warning, vpn.Checks.Single(c => c.Parameter == "phase2 to-b-p2 keylifeseconds").Severity);
+
+        await Load(app, vpn.Remote, "b.conf", Tunnel("203.0.113.2", "198.51.100.1", "to-a", "28800", "10.2.0.0", "10.1.0.0", null)
+            .Replace("phase1-interface\n", "phase1-interface\n    edit \"dial\"\n        set interface \"wan1\"\n        set type dynamic\n    next\n"));
+        await AppHarness.Until(() => vpn.Checks.Count > 0);
+        Assert.All(vpn.Checks, c => Assert.Equal("to-b ↔ to-a", c.Tunnels));
     }
 
     [Fact]

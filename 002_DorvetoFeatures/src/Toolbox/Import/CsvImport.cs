@@ -350,8 +350,8 @@ public static partial class CsvImport
         if (!IpOrRange(mappedip)) { errors.Add(new ImportError(line, "BadIp", ["mappedip", mappedip])); return; }
         body.Add("set extintf " + ConfigToken.Render(extintf, '"'));
         // extip is written without quoting; IpOrRange passing is what keeps it to addresses and
-        // '-'.
-        body.Add("set extip " + extip);
+        // '-', and the spaces it allows around the '-' are dropped.
+        body.Add("set extip " + string.Join('-', extip.Split('-', StringSplitOptions.TrimEntries)));
         body.Add("set mappedip " + ConfigToken.Render(mappedip, '"'));
 
         // Port forwarding is separate from the 1:1 mapping: 'portforward enable' switches it on, and a

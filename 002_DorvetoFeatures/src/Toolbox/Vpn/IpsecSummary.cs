@@ -96,13 +96,14 @@ public static class IpsecSummary
     /// <summary>
     /// Each tunnel in <paramref name="local"/> paired with the tunnel in <paramref name="remote"/>
     /// that matches it. A remote tunnel is matched first by the local tunnel whose remote gateway is
-    /// one of the remote's interface addresses (and whose own gateway, if set, is one of the local
-    /// addresses); failing that, by the tunnel of the same name.
+    /// an address of the remote tunnel's interface (and whose own gateway, if set, is an address of
+    /// the local tunnel's interface), a tunnel with a gateway before a dialup one; failing that, by
+    /// the tunnel of the same name.
     /// </summary>
     public static IReadOnlyList<(TunnelInfo Local, TunnelInfo Remote)> Pair(ConfigDocument local, ConfigDocument remote)
     {
         IReadOnlyList<TunnelInfo> localTunnels = Tunnels(local), remoteTunnels = Tunnels(remote);
-        HashSet<string> localIps = InterfaceIps(local), remoteIps = InterfaceIps(remote);
+        Dictionary<string, string> localIps = InterfaceIps(local), remoteIps = InterfaceIps(remote);
         List<(TunnelInfo, TunnelInfo)> pairs = [];
         HashSet<TunnelInfo> used = [];
         foreach (TunnelInfo l in localTunnels)
@@ -110,9 +111,9 @@ public static class IpsecSummary
             // A remote tunnel is claimed at most once, so two local tunnels with the same gateway
             // or name never pair with the same counterpart; a later local tunnel falls through to
             // the next unclaimed one.
-            TunnelInfo? r = remoteTunnels.FirstOrDefault(r => !used.Contains(r)
-                && l.RemoteGateway is not null && remoteIps.Contains(l.RemoteGateway)
-                && (r.RemoteGateway is null || localIps.Contains(r.RemoteGateway)))
+            TunnelInfo? r = remoteTunnels.OrderBy(r => r.RemoteGateway is null).FirstOrDefault(r => !used.Contains(r)
+                && l.RemoteGateway is not null && remoteIps.TryGetValue(l.RemoteGateway, out string? at) && at == r.Interface
+                && (r.RemoteGateway is null || localIps.TryGetValue(r.RemoteGateway, out at) && at == l.Interface))
                 ?? remoteTunnels.FirstOrDefault(r => !used.Contains(r) && r.Name == l.Name);
             if (r is not null)
             {
@@ -123,20 +124,21 @@ public static class IpsecSummary
         return pairs;
     }
 
-    private static HashSet<string> InterfaceIps(ConfigDocument doc)
+    /// <summary>Each interface address, with the interface that holds it.</summary>
+    private static Dictionary<string, string> InterfaceIps(ConfigDocument doc)
     {
-        HashSet<string> ips = new(StringComparer.Ordinal);
+        Dictionary<string, string> ips = new(StringComparer.Ordinal);
         foreach (EditEntry entry in ConfigTables.Entries(doc.GlobalScope, "system interface"))
         {
             if (ConfigTables.Values(entry, "ip") is { Count: > 0 } ip
                 && IpAddressRules.TryParseSubnet(string.Join(' ', ip), out System.Net.IPAddress? address, out _))
-                ips.Add(address!.ToString());
+                ips[address!.ToString()] = entry.Key;
             // Secondary addresses count too, since a peer's gateway may point at one of them.
             foreach (var secondary in ConfigTables.Entries(entry, "secondaryip"))
             {
                 if (ConfigTables.Values(secondary, "ip") is { Count: > 0 } sip
                     && IpAddressRules.TryParseSubnet(string.Join(' ', sip), out System.Net.IPAddress? sa, out _))
-                    ips.Add(sa!.ToString());
+                    ips[sa!.ToString()] = entry.Key;
             }
         }
         return ips;
