@@ -275,10 +275,12 @@ public sealed class AnonymizeViewModel : ObservableObject
         if (_result is null || !PasswordOk) return;
         // The map is serialized to JSON bytes and encrypted with the password before it reaches
         // disk; the plain map is never written.
-        var file = MapProtector.Encrypt(_result.Map.ToJsonBytes(), _password);
+        var result = _result;
+        var file = MapProtector.Encrypt(result.Map.ToJsonBytes(), _password);
+        // A result that arrived while the map was being saved still needs its own map.
         if (ToolOutput.Save(_dialogs, "Anonymize.SaveMap", MapFilter,
             ToolOutput.Suggest(Config.Path, "map", ".swmap"), file, Config.Path))
-            MapSaved = true;
+            MapSaved = ReferenceEquals(result, _result);
     }
 
     private void SaveOutput()
