@@ -105,14 +105,20 @@ public partial class App : Application
 	{
 		Report(e.Exception, "dispatcher");
 		// Marking the exception handled keeps the application running after the friendly message
-		// is shown.
+		// is shown; a failure before the main window exists ends the start, which has no window to
+		// go on with.
 		e.Handled = true;
+		if (MainWindow is null) Shutdown(1);
 	}
 
 	private static void Report(Exception ex, string where)
 	{
 		LocalLog.Error(ex, where);
-		MessageBox.Show(Current.MainWindow, LocalLog.FriendlyMessage(ex), "Dorveto", MessageBoxButton.OK, MessageBoxImage.Warning);
+		// Before the main window exists the message has no owner.
+		if (Current.MainWindow is { } owner)
+			MessageBox.Show(owner, LocalLog.FriendlyMessage(ex), "Dorveto", MessageBoxButton.OK, MessageBoxImage.Warning);
+		else
+			MessageBox.Show(LocalLog.FriendlyMessage(ex), "Dorveto", MessageBoxButton.OK, MessageBoxImage.Warning);
 	}
 }
 
