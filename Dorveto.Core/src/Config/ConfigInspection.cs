@@ -55,14 +55,14 @@ public static partial class ConfigInspector
         // falls through to the next check.
         if (string.IsNullOrWhiteSpace(text.Text) && !text.LooksBinary)
         {
-            diagnostics.Add(ConfigDiagnostic.Error("SW-D010"));
+            diagnostics.Add(ConfigDiagnostic.Error(DiagnosticCodes.EmptyFile));
             return new ConfigInspection(ConfigFileKind.Empty, text, null, diagnostics, false,
                 System.Array.Empty<string>(), false, 0, 0, false);
         }
 
         if (text.LooksBinary)
         {
-            diagnostics.Add(ConfigDiagnostic.Error("SW-D001"));
+            diagnostics.Add(ConfigDiagnostic.Error(DiagnosticCodes.NotText));
             return new ConfigInspection(ConfigFileKind.BinaryOrEncrypted, text, null, diagnostics, false,
                 System.Array.Empty<string>(), false, 0, 0, false);
         }
@@ -74,13 +74,13 @@ public static partial class ConfigInspector
             !doc.Header.HasConfigVersion &&
             YamlLine().Matches(text.Text).Count >= 2)
         {
-            diagnostics.Add(ConfigDiagnostic.Error("SW-D002"));
+            diagnostics.Add(ConfigDiagnostic.Error(DiagnosticCodes.YamlFormat));
             return new ConfigInspection(ConfigFileKind.Yaml, text, null, diagnostics, false,
                 System.Array.Empty<string>(), false, 0, 0, false);
         }
 
         if (text.Encoding == ConfigTextEncoding.Latin1Fallback)
-            diagnostics.Add(ConfigDiagnostic.Warning("SW-D009"));
+            diagnostics.Add(ConfigDiagnostic.Warning(DiagnosticCodes.NonUtf8));
 
         diagnostics.AddRange(doc.Diagnostics);
 
@@ -89,15 +89,15 @@ public static partial class ConfigInspector
         // warning. Unclosed blocks are detected only through the parser's SW-P002 diagnostic.
         if (!doc.Header.HasConfigVersion)
         {
-            diagnostics.Add(ConfigDiagnostic.Warning("SW-D003", 1));
+            diagnostics.Add(ConfigDiagnostic.Warning(DiagnosticCodes.MissingHeader, 1));
             partialCauses.Add("no-header");
         }
         if (doc.GlobalScope.Block("system global") == null)
             partialCauses.Add("no-system-global");
-        if (doc.Diagnostics.Any(d => d.Code == "SW-P002"))
+        if (doc.Diagnostics.Any(d => d.Code == DiagnosticCodes.UnclosedBlock))
             partialCauses.Add("unclosed-blocks");
         if (partialCauses.Count > 0)
-            diagnostics.Add(ConfigDiagnostic.Warning("SW-D004", null, partialCauses.ToArray()));
+            diagnostics.Add(ConfigDiagnostic.Warning(DiagnosticCodes.PartialConfig, null, partialCauses.ToArray()));
 
         // The header flag alone can make a file multi-vdom, and then vdoms stays empty because
         // names come only from parsed vdom scopes. Names are de-duplicated ordinally, in
@@ -107,14 +107,14 @@ public static partial class ConfigInspector
             ? doc.VdomScopes().Select(v => v.Name).Distinct(System.StringComparer.Ordinal).ToList()
             : new List<string>();
         if (isMultiVdom)
-            diagnostics.Add(ConfigDiagnostic.Info("SW-D006", null, vdoms.ToArray()));
+            diagnostics.Add(ConfigDiagnostic.Info(DiagnosticCodes.MultiVdom, null, vdoms.ToArray()));
 
         var priv = doc.GlobalScope.Block("system global")?.Field("private-data-encryption");
         // Only an explicit set whose first value is "enable" counts; an unset field or any other
         // value leaves this false.
         var privateEnc = priv is { Verb: "set" } && priv.Values.FirstOrDefault() == "enable";
         if (privateEnc)
-            diagnostics.Add(ConfigDiagnostic.Warning("SW-D005",
+            diagnostics.Add(ConfigDiagnostic.Warning(DiagnosticCodes.PrivateDataEncryption,
                 priv!.Statement.Line));
 
         // Count encrypted scalars (ENC <payload>) and masked passwords.
@@ -144,10 +144,10 @@ public static partial class ConfigInspector
             }
         }
         if (encCount > 0)
-            diagnostics.Add(ConfigDiagnostic.Info("SW-D008", null,
+            diagnostics.Add(ConfigDiagnostic.Info(DiagnosticCodes.EncryptedValues, null,
                 encCount.ToString(CultureInfo.InvariantCulture)));
         if (maskCount > 0)
-            diagnostics.Add(ConfigDiagnostic.Warning("SW-D007", firstMaskLine,
+            diagnostics.Add(ConfigDiagnostic.Warning(DiagnosticCodes.PasswordMasked, firstMaskLine,
                 maskCount.ToString(CultureInfo.InvariantCulture)));
 
         return new ConfigInspection(ConfigFileKind.FortiOsText, text, doc, diagnostics, isMultiVdom, vdoms,

@@ -78,7 +78,7 @@ public static class ConfigLexer
             // The quote char is recorded only for a token made of exactly one quoted section and
             // nothing else: "abc" keeps '"', while ab"c" or "a""b" record none. Offsets are
             // relative to the statement start.
-            char? o = quotedSections == 1 && bareChars == 0 ? firstQuote : (char?)null;
+            char? o = quotedSections == 1 && bareChars == 0 ? firstQuote : null;
             tokens.Add(new ConfigToken(tokenStart - start, text[tokenStart..endExclusive], value.ToString(), o));
             value.Clear();
             tokenStart = -1;

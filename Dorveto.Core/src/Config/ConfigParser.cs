@@ -45,7 +45,7 @@ public static class ConfigParser
             doc.LineCount += stmt.LineCount;
 
             if (stmt.UnterminatedQuote)
-                doc.AddDiagnostic(ConfigDiagnostic.Error("SW-P001", stmt.Line));
+                doc.AddDiagnostic(ConfigDiagnostic.Error(DiagnosticCodes.UnterminatedQuote, stmt.Line));
 
             ConfigContainer cur = stack.Peek();
 
@@ -78,7 +78,7 @@ public static class ConfigParser
                     }
                     else
                     {
-                        doc.AddDiagnostic(ConfigDiagnostic.Warning("SW-P005", stmt.Line));
+                        doc.AddDiagnostic(ConfigDiagnostic.Warning(DiagnosticCodes.EditOutsideConfig, stmt.Line));
                         cur.Add(new TriviaNode(stmt));
                     }
                     break;
@@ -93,7 +93,7 @@ public static class ConfigParser
                     }
                     else
                     {
-                        doc.AddDiagnostic(ConfigDiagnostic.Warning("SW-P004", stmt.Line));
+                        doc.AddDiagnostic(ConfigDiagnostic.Warning(DiagnosticCodes.UnexpectedNext, stmt.Line));
                         cur.Add(new TriviaNode(stmt));
                     }
                     break;
@@ -117,7 +117,7 @@ public static class ConfigParser
                     {
                         // An end with no open block at document level is kept as trivia, so no
                         // text is lost.
-                        doc.AddDiagnostic(ConfigDiagnostic.Warning("SW-P003", stmt.Line));
+                        doc.AddDiagnostic(ConfigDiagnostic.Warning(DiagnosticCodes.UnexpectedEnd, stmt.Line));
                         cur.Add(new TriviaNode(stmt));
                     }
                     break;
@@ -125,13 +125,13 @@ public static class ConfigParser
                 case StatementKind.Field:
                     // A field at document level is still added so it is preserved, just flagged.
                     if (cur is ConfigDocument)
-                        doc.AddDiagnostic(ConfigDiagnostic.Warning("SW-P007", stmt.Line));
+                        doc.AddDiagnostic(ConfigDiagnostic.Warning(DiagnosticCodes.FieldOutsideBlock, stmt.Line));
 
                     cur.Add(new FieldNode(stmt));
                     break;
 
                 case StatementKind.Other:
-                    doc.AddDiagnostic(ConfigDiagnostic.Warning("SW-P006", stmt.Line, stmt.Verb));
+                    doc.AddDiagnostic(ConfigDiagnostic.Warning(DiagnosticCodes.UnknownStatement, stmt.Line, stmt.Verb));
                     cur.Add(new TriviaNode(stmt));
                     break;
 
@@ -146,7 +146,7 @@ public static class ConfigParser
         {
             ConfigContainer open = stack.Pop();
             if (open is ConfigBlock b)
-                doc.AddDiagnostic(ConfigDiagnostic.Error("SW-P002", b.Statement.Line, b.Path));
+                doc.AddDiagnostic(ConfigDiagnostic.Error(DiagnosticCodes.UnclosedBlock, b.Statement.Line, b.Path));
         }
 
         return doc;

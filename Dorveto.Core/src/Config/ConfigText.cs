@@ -47,7 +47,7 @@ public sealed record ConfigText(
     {
         // The strict encoder throws if the text holds a lone surrogate; Latin-1 writes characters
         // outside its range as '?'.
-        Encoding codec = Encoding == ConfigTextEncoding.Utf8 ? ConfigText.StrictUtf8 : System.Text.Encoding.Latin1;
+        Encoding codec = Encoding == ConfigTextEncoding.Utf8 ? StrictUtf8 : System.Text.Encoding.Latin1;
         byte[] body = codec.GetBytes(text);
 
         if (!HasBom) return body;

@@ -168,9 +168,7 @@ public sealed class FieldNode : ConfigNode
     {
         get
         {
-            var v = new System.Collections.Generic.List<string>();
-            v.AddRange(Statement.FieldValues.Select(t => t.Value));
-            return v.AsReadOnly();
+            return Statement.FieldValues.Select(t => t.Value).ToList().AsReadOnly();
         }
     }
 

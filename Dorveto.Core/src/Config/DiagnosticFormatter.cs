@@ -31,13 +31,13 @@ public static class DiagnosticFormatter
 
         // SW-D004's arguments are keys: localize each through its Partial.*
         // entry, then join them into a single argument.
-        var args = (System.Collections.Generic.IEnumerable<string>)diagnostic.Arguments;
+        System.Collections.Generic.IEnumerable<string> args = diagnostic.Arguments;
         // Each key falls back to itself when its Partial entry is missing.
-        if (diagnostic.Code == "SW-D004")
+        if (diagnostic.Code == DiagnosticCodes.PartialConfig)
             args = [string.Join(
                 ", ",
                 diagnostic.Arguments.Select(a => Resources.GetString($"Partial.{a}", culture) ?? a))];
-        else if (diagnostic.Code == "SW-D006")
+        else if (diagnostic.Code == DiagnosticCodes.MultiVdom)
             args = [string.Join(", ", diagnostic.Arguments)];
 
         // {line} is substituted textually before formatting.

@@ -28,8 +28,7 @@ public static class InterfaceInventory
         ConfigBlock? block = doc.GlobalScope.Block("system interface");
         if (block == null) return [];
 
-        var list = new List<DeclaredInterface>();
-        list.AddRange(block.Entries.Select(e =>
+        return [.. block.Entries.Select(e =>
         {
             FieldNode? typeField = e.Field("type");
             // A type is taken only from a set with at least one value; an unset or empty type
@@ -44,18 +43,14 @@ public static class InterfaceInventory
                 type,
                 vdom is { Verb: "set", Values.Count: > 0 } ? vdom.Values[0] : null,
                 e.Statement.Line);
-        }));
-
-        return [.. list];
+        })];
     }
 
     /// <summary>The declared interfaces whose type is <c>physical</c>, in file order.</summary>
     public static IReadOnlyList<DeclaredInterface> Physical(ConfigDocument doc)
     {
-        var list = new List<DeclaredInterface>();
         // The match is ordinal and case-sensitive, so "Physical" is not included.
-        list.AddRange(Declared(doc).Where(i => i.Type == "physical"));
-        return [.. list];
+        return [.. Declared(doc).Where(i => i.Type == "physical")];
     }
 
     /// <summary>All virtual switches, with their members, in file order.</summary>
@@ -65,16 +60,9 @@ public static class InterfaceInventory
         ConfigBlock? block = doc.GlobalScope.Block("system virtual-switch");
         if (block == null) return [];
 
-        var list = new List<VirtualSwitch>();
-        list.AddRange(block.Entries.Select(e =>
-        {
-            var members = new List<string>();
-            // A switch without a port block gets an empty member list; members are the keys of the
-            // port entries.
-            members.AddRange((e.Block("port")?.Entries.Select(p => p.Key)) ?? []);
-            return new VirtualSwitch(e.Key, [.. members], e.Statement.Line);
-        }));
-
-        return [.. list];
+        // A switch without a port block gets an empty member list; members are the keys of the
+        // port entries.
+        return [.. block.Entries.Select(e =>
+            new VirtualSwitch(e.Key, [.. e.Block("port")?.Entries.Select(p => p.Key) ?? []], e.Statement.Line))];
     }
 }

@@ -41,7 +41,7 @@ public sealed class Statement
     public IEnumerable<ConfigToken> FieldValues => Kind == StatementKind.Field ? Tokens.Skip(2) : [];
 
     /// <summary>Number of physical lines this statement spans (continuation lines).</summary>
-    public int LineCount => Raw.Take(Raw.Length - 1).Count((char c) => c == '\n') + 1;
+    public int LineCount => Raw.Take(Raw.Length - 1).Count(c => c == '\n') + 1;
 
     /// <summary>Returns a copy with token <paramref name="index"/> replaced by new raw text.</summary>
     public Statement WithTokenReplaced(int index, string newRaw)

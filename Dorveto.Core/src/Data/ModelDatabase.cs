@@ -17,11 +17,9 @@ public sealed class ModelDatabase
                          UpgradePathsDocument upgradePaths)
     {
         Models = models.Models;
-        var ordered = new List<FortiOsRelease>();
         // Releases are kept in numeric version order, so 7.2.10 sorts after 7.2.9 rather than by
         // text.
-        ordered.AddRange(releases.Releases.OrderBy(r => FortiOsVersion.Parse(r.Version)));
-        Releases = ordered.AsReadOnly();
+        Releases = releases.Releases.OrderBy(r => FortiOsVersion.Parse(r.Version)).ToList().AsReadOnly();
         UpgradePaths = upgradePaths.UpgradePaths;
 
         // ToDictionary throws on a duplicate key, so the constructor relies on Load having
