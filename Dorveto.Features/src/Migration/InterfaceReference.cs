@@ -1,7 +1,5 @@
 namespace Dorveto.Features.Migration;
 
-// ═════════════════════════════════════════════════════════════════════════════
-// PART 1: DOMAIN MODELS
 public sealed record InterfaceReference(
     string Interface,
     ReferenceKind Kind,

@@ -9,8 +9,6 @@ namespace Dorveto.Features.Toolbox.Anonymize;
 /// </summary>
 public sealed record AnonymizeResult(string Text, AnonymizationMap Map)
 {
-	/// -------------------------------------------------------------------------------------------
 	/// <summary>Number of mappings in a category — convenient for a status line.</summary>
-	/// -------------------------------------------------------------------------------------------
 	public int Count(AnonCategory c) => Map.Entries.Count(e => e.Category == c);
 }
