@@ -55,7 +55,7 @@ public static class BatchMigration
         {
             // The read is capped at 256 MiB, so an oversized input fails on this item instead of
             // loading in full.
-            var inspection = ConfigInspector.Inspect(InputFile.ReadAllBytes(path, 256L * 1024 * 1024));
+            var inspection = ConfigInspector.Inspect(InputFile.ReadAllBytes(path, InputFile.MaxConfigBytes));
             // Only FortiOS text inputs are migrated; anything else gets the MIG-014 message as its
             // error and no request or result.
             if (inspection.Kind != ConfigFileKind.FortiOsText)

@@ -433,7 +433,7 @@ public static partial class MigrationEngine
         var parsed = ConfigParser.Parse(output);
 
         foreach (var diagnostic in parsed.Diagnostics.Where(d =>
-            d.Severity == DiagnosticSeverity.Error || d.Code is "SW-P003" or "SW-P004"))
+            d.Severity == DiagnosticSeverity.Error || d.Code is DiagnosticCodes.UnexpectedEnd or DiagnosticCodes.UnexpectedNext))
         {
             findings.Add(new MigrationFinding("MIG-040", FindingSeverity.Error, [diagnostic.Code], diagnostic.Line));
         }
@@ -459,12 +459,12 @@ public static partial class MigrationEngine
                 "MIG-041", FindingSeverity.Error, [reference.Interface, reference.Path], reference.Line));
         }
 
-        foreach (var zone in InterfaceInventory.VirtualSwitches(parsed))
+        foreach (var virtualSwitch in InterfaceInventory.VirtualSwitches(parsed))
         {
-            foreach (var member in zone.Members.Where(m => !targetNames.Contains(m)))
+            foreach (var member in virtualSwitch.Members.Where(m => !targetNames.Contains(m)))
             {
                 findings.Add(new MigrationFinding(
-                    "MIG-044", FindingSeverity.Error, [zone.Name, member], zone.Line));
+                    "MIG-044", FindingSeverity.Error, [virtualSwitch.Name, member], virtualSwitch.Line));
             }
         }
 

@@ -53,8 +53,8 @@ public static class UnusedObjects
                             unused.Add((table, entry.Key));
                             changed = true;
                             if (GroupTables.Contains(table))
-                                foreach (var ref_ in ConfigTables.Values(entry, "member") ?? [])
-                                    discounted[ref_] = discounted.GetValueOrDefault(ref_) + 1;
+                                foreach (var member in ConfigTables.Values(entry, "member") ?? [])
+                                    discounted[member] = discounted.GetValueOrDefault(member) + 1;
                         }
             } while (changed);
 

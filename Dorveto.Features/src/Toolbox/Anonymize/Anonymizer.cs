@@ -308,7 +308,7 @@ public static partial class Anonymizer
     {
         // Nodes are snapshotted first because Replace swaps children while the loop runs.
         var descendants = new List<(ConfigContainer Parent, ConfigNode Node)>();
-        foreach (var node in ((ConfigContainer)doc).Descendants())
+        foreach (var node in doc.Descendants())
             descendants.Add((node.Parent, node));
 
         foreach (var (parent, node) in descendants)
@@ -340,7 +340,7 @@ public static partial class Anonymizer
                             continue;
                         }
                         else if (state is not null && PlainSecretFields.Contains(field.Name)
-                                 && token.Value != "FortinetPasswordMask" && token.Value.Length > 0)
+                                 && token.Value != ConfigInspector.PasswordMaskToken && token.Value.Length > 0)
                         {
                             result = state.Secret(token.Value);
                         }
@@ -397,7 +397,7 @@ public static partial class Anonymizer
                         return m.Groups[1].Value + replacement;
                     });
                     if (patched != raw)
-                        parent.Replace(trivia, Dorveto.Core.Config.TriviaNode.FromText(patched));
+                        parent.Replace(trivia, TriviaNode.FromText(patched));
                     break;
                 }
             }

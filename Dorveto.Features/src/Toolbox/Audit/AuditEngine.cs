@@ -173,7 +173,7 @@ public static class AuditEngine
     {
         // True when at least one admin account has no trusted-host restriction. AUD-003 fires only
         // when such an account exists and no VDOM has any local-in policy.
-        bool hasTrustedHostAdmin = ConfigTables.Entries(global, "system admin").Any(a => !HasTrustedHosts(a));
+        bool hasAdminWithoutTrustedHosts = ConfigTables.Entries(global, "system admin").Any(a => !HasTrustedHosts(a));
         // Local-in policies are per-VDOM; one in any VDOM counts as a compensating control
         // for any external-interface finding.
         bool hasLocalInPolicy = ConfigTables.VdomScopes(doc)
@@ -181,15 +181,15 @@ public static class AuditEngine
 
         foreach (var e in ConfigTables.Entries(global, "system interface"))
         {
-            var aa = ConfigTables.Values(e, "allowaccess") ?? Array.Empty<string>();
-            var insecure = aa.Where(AdminProtocolsInsecure.Contains).ToList();
+            var allowAccess = ConfigTables.Values(e, "allowaccess") ?? Array.Empty<string>();
+            var insecure = allowAccess.Where(AdminProtocolsInsecure.Contains).ToList();
             bool external = internet.Contains(e.Key);
             var loc = Loc(null, "system interface", e.Key);
             if (insecure.Count > 0)
                 findings.Add(F(external ? "AUD-001" : "AUD-002", loc, e.Key, string.Join(", ", insecure)));
 
-            var broad = aa.Where(AdminProtocols.Contains).ToList();
-            if (external && broad.Count > 0 && hasTrustedHostAdmin && !hasLocalInPolicy)
+            var broad = allowAccess.Where(AdminProtocols.Contains).ToList();
+            if (external && broad.Count > 0 && hasAdminWithoutTrustedHosts && !hasLocalInPolicy)
                 findings.Add(F("AUD-003", loc, e.Key, string.Join(", ", broad)));
         }
     }
@@ -219,8 +219,8 @@ public static class AuditEngine
             var loc = Loc(null, "system admin", e.Key);
             if (e.Key == "admin") findings.Add(F("AUD-030", loc));
             if (!HasTrustedHosts(e)) findings.Add(F("AUD-031", loc, e.Key));
-            var tf = ConfigTables.Value(e, "two-factor");
-            if (tf is null or "disable") findings.Add(F("AUD-032", loc, e.Key));
+            var twoFactor = ConfigTables.Value(e, "two-factor");
+            if (twoFactor is null or "disable") findings.Add(F("AUD-032", loc, e.Key));
         }
     }
 
@@ -245,8 +245,8 @@ public static class AuditEngine
 
         // A value that does not parse is ignored rather than reported. For example, 15 raises
         // AUD-033, while 10 does not.
-        if (int.TryParse(ConfigTables.Value(block, "admintimeout"), out int to) && to > 10)
-            findings.Add(F("AUD-033", loc, to.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+        if (int.TryParse(ConfigTables.Value(block, "admintimeout"), out int timeout) && timeout > 10)
+            findings.Add(F("AUD-033", loc, timeout.ToString(System.Globalization.CultureInfo.InvariantCulture)));
 
         // A missing port key is treated as the default port, so an absent setting still raises
         // AUD-034.
@@ -428,24 +428,24 @@ public static class AuditEngine
             {
                 var loc = Loc(vdom, section, tun.Key);
 
-                var weakProp = new List<string>();
-                var shaProp = new List<string>();
+                var brokenProp = new List<string>();
+                var deprecatedProp = new List<string>();
                 foreach (var p in ConfigTables.Values(tun, "proposal") ?? Array.Empty<string>())
                 {
                     var (c, d) = SplitProposal(p);
                     // DES, null and MD5 variants are tested first, so a proposal that has both a
                     // weak cipher and SHA-1 is reported only under AUD-040.
-                    if (c is "des" or "null" || d is "md5" or "null" or "prfmd5") weakProp.Add(p);
-                    else if (c == "3des" || d is "sha1" or "prfsha1") shaProp.Add(p);
+                    if (c is "des" or "null" || d is "md5" or "null" or "prfmd5") brokenProp.Add(p);
+                    else if (c == "3des" || d is "sha1" or "prfsha1") deprecatedProp.Add(p);
                 }
-                if (weakProp.Count > 0) findings.Add(F("AUD-040", loc, tun.Key, string.Join(' ', weakProp)));
-                if (shaProp.Count > 0) findings.Add(F("AUD-041", loc, tun.Key, string.Join(' ', shaProp)));
+                if (brokenProp.Count > 0) findings.Add(F("AUD-040", loc, tun.Key, string.Join(' ', brokenProp)));
+                if (deprecatedProp.Count > 0) findings.Add(F("AUD-041", loc, tun.Key, string.Join(' ', deprecatedProp)));
 
                 var groups = ConfigTables.Values(tun, "dhgrp") ?? Array.Empty<string>();
-                var weakDh = groups.Where(g => g is "1" or "22").ToList();
-                var shaDh = groups.Where(g => g is "2" or "5" or "23" or "24").ToList();
-                if (weakDh.Count > 0) findings.Add(F("AUD-042", loc, tun.Key, string.Join(' ', weakDh)));
-                if (shaDh.Count > 0) findings.Add(F("AUD-043", loc, tun.Key, string.Join(' ', shaDh)));
+                var brokenDh = groups.Where(g => g is "1" or "22").ToList();
+                var weakDh = groups.Where(g => g is "2" or "5" or "23" or "24").ToList();
+                if (brokenDh.Count > 0) findings.Add(F("AUD-042", loc, tun.Key, string.Join(' ', brokenDh)));
+                if (weakDh.Count > 0) findings.Add(F("AUD-043", loc, tun.Key, string.Join(' ', weakDh)));
             }
         }
     }

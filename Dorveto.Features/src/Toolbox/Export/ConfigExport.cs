@@ -59,7 +59,7 @@ public static class ConfigExport
             {
                 // Users and groups share one cell; empty parts are dropped so no stray spaces
                 // appear.
-                var users = string.Join(' ', new[] { Ht(e, "users"), Ht(e, "groups") }.Where(s => s.Length > 0));
+                var users = string.Join(' ', new[] { Field(e, "users"), Field(e, "groups") }.Where(s => s.Length > 0));
                 // Only profiles that are set appear, as name=value pairs separated by "; ", in the
                 // order of the Profiles array.
                 var profiles = string.Join("; ", Profiles
@@ -67,12 +67,12 @@ public static class ConfigExport
                 return new[]
                 {
                     (++seq).ToString(System.Globalization.CultureInfo.InvariantCulture),
-                    e.Key, Ht(e, "name"), ConfigTables.Value(e, "status") ?? "enable", Ht(e, "srcintf"), Ht(e, "dstintf"),
-                    string.Join(' ', new[] { Ht(e, "srcaddr"), Ht(e, "srcaddr6") }.Where(s => s.Length > 0)),
-                    string.Join(' ', new[] { Ht(e, "dstaddr"), Ht(e, "dstaddr6") }.Where(s => s.Length > 0)),
-                    Ht(e, "service"), Ht(e, "schedule"), ConfigTables.Value(e, "action") ?? "deny",
+                    e.Key, Field(e, "name"), ConfigTables.Value(e, "status") ?? "enable", Field(e, "srcintf"), Field(e, "dstintf"),
+                    string.Join(' ', new[] { Field(e, "srcaddr"), Field(e, "srcaddr6") }.Where(s => s.Length > 0)),
+                    string.Join(' ', new[] { Field(e, "dstaddr"), Field(e, "dstaddr6") }.Where(s => s.Length > 0)),
+                    Field(e, "service"), Field(e, "schedule"), ConfigTables.Value(e, "action") ?? "deny",
                     ConfigTables.Value(e, "nat") ?? "disable", users, profiles,
-                    ConfigTables.Value(e, "logtraffic") ?? "utm", Ht(e, "comments")
+                    ConfigTables.Value(e, "logtraffic") ?? "utm", Field(e, "comments")
                 };
             }));
 
@@ -96,11 +96,11 @@ public static class ConfigExport
                     "iprange" => ConfigTables.Value(e, "start-ip") + "-" + ConfigTables.Value(e, "end-ip"),
                     "fqdn" => ConfigTables.Value(e, "fqdn") ?? "",
                     "geography" => ConfigTables.Value(e, "country") ?? "",
-                    "wildcard" => Ht(e, "wildcard"),
-                    "interface-subnet" => Ht(e, "interface"),
+                    "wildcard" => Field(e, "wildcard"),
+                    "interface-subnet" => Field(e, "interface"),
                     _ => ""
                 };
-                return new[] { e.Key, type, value, Ht(e, "associated-interface"), Ht(e, "comment") };
+                return new[] { e.Key, type, value, Field(e, "associated-interface"), Field(e, "comment") };
             }));
 
         // ===== IPv6-Adressen ===============================================================
@@ -109,12 +109,12 @@ public static class ConfigExport
             {
                 e.Key,
                 ConfigTables.Value(e, "type") ?? "",
-                Ht(e, "ip6") is { Length: > 0 } ip ? ip : Ht(e, "fqdn"),
-                Ht(e, "comment"),
+                Field(e, "ip6") is { Length: > 0 } ip ? ip : Field(e, "fqdn"),
+                Field(e, "comment"),
             }));
 
         var addrGroups = new ExportTable(ToolText.Get("Export.Sheet.AddressGroups", culture), Cols("Name", "Members", "Comment"),
-            Collect("firewall addrgrp", e => new[] { e.Key, Ht(e, "member"), Ht(e, "comment") }));
+            Collect("firewall addrgrp", e => new[] { e.Key, Field(e, "member"), Field(e, "comment") }));
 
         // ===== Services ===================================================================
         var services = new ExportTable(ToolText.Get("Export.Sheet.Services", culture), Cols("Name", "Protocol", "Tcp", "Udp", "Sctp", "Icmp", "Category", "Comment"),
@@ -122,30 +122,30 @@ public static class ConfigExport
             {
                 e.Key,
                 ConfigTables.Value(e, "protocol") ?? "TCP/UDP/UDP-Lite/SCTP",
-                Ht(e, "tcp-portrange"), Ht(e, "udp-portrange"), Ht(e, "sctp-portrange"),
+                Field(e, "tcp-portrange"), Field(e, "udp-portrange"), Field(e, "sctp-portrange"),
                 string.Join('/', new[] { ConfigTables.Value(e, "icmptype"), ConfigTables.Value(e, "icmpcode") }
                     .Where(s => s != null)),
-                Ht(e, "category"), Ht(e, "comment")
+                Field(e, "category"), Field(e, "comment")
             }));
 
         var serviceGroups = new ExportTable(ToolText.Get("Export.Sheet.ServiceGroups", culture), Cols("Name", "Members", "Comment"),
-            Collect("firewall service group", e => new[] { e.Key, Ht(e, "member"), Ht(e, "comment") }));
+            Collect("firewall service group", e => new[] { e.Key, Field(e, "member"), Field(e, "comment") }));
 
         var vips = new ExportTable(ToolText.Get("Export.Sheet.Vips", culture), Cols("Name", "ExtIntf", "ExtIp", "MappedIp", "PortForward", "Protocol", "ExtPort", "MappedPort", "Comment"),
             Collect("firewall vip", e => new[]
             {
                 e.Key,
-                Ht(e, "extintf"), Ht(e, "extip"), Ht(e, "mappedip"),
+                Field(e, "extintf"), Field(e, "extip"), Field(e, "mappedip"),
                 ConfigTables.Value(e, "portforward") ?? "disable",
                 ConfigTables.Value(e, "portforward") == "enable" ? (ConfigTables.Value(e, "protocol") ?? "tcp") : "",
-                Ht(e, "extport"), Ht(e, "mappedport"), Ht(e, "comment")
+                Field(e, "extport"), Field(e, "mappedport"), Field(e, "comment")
             }));
 
         // ===== Schedules ==================================================================
         var schedules = new ExportTable(
             ToolText.Get("Export.Sheet.Schedules", culture), Cols("Name", "Type", "Days", "Start", "End"),
-            Collect("firewall schedule recurring", e => new[] { e.Key, "recurring", Ht(e, "day"), Ht(e, "start"), Ht(e, "end") })
-            .Concat(Collect("firewall schedule onetime", e => new[] { e.Key, "onetime", "", Ht(e, "start"), Ht(e, "end") }))
+            Collect("firewall schedule recurring", e => new[] { e.Key, "recurring", Field(e, "day"), Field(e, "start"), Field(e, "end") })
+            .Concat(Collect("firewall schedule onetime", e => new[] { e.Key, "onetime", "", Field(e, "start"), Field(e, "end") }))
             .ToList());
 
         // The sheet order here is the order callers receive the tables.
@@ -155,7 +155,7 @@ public static class ConfigExport
     /// <summary>
     /// Multi-valued fields are flattened into one display string through ConfigTables.Display.
     /// </summary>
-    internal static string Ht(EditEntry e, string field) => ConfigTables.Display(ConfigTables.Values(e, field));
+    internal static string Field(EditEntry e, string field) => ConfigTables.Display(ConfigTables.Values(e, field));
 }
 
 /// <summary>Schreibt einen Exporttable als RFC-4180-CSV.</summary>

@@ -260,10 +260,10 @@ public static partial class CsvImport
         }
         // Member names follow the same length limit as object names; a row fails on its first long
         // member.
-        string? long_ = named.FirstOrDefault(m => m.Length > MaxNameLength);
-        if (long_ is not null)
+        string? tooLong = named.FirstOrDefault(m => m.Length > MaxNameLength);
+        if (tooLong is not null)
         {
-            errors.Add(new ImportError(line, "NameTooLong", [long_, MaxNameLength.ToString(CultureInfo.InvariantCulture)]));
+            errors.Add(new ImportError(line, "NameTooLong", [tooLong, MaxNameLength.ToString(CultureInfo.InvariantCulture)]));
             return;
         }
         body.Add("set member " + string.Join(' ', named.Select(m => ConfigToken.Render(m, '"'))));

@@ -131,14 +131,14 @@ public static class IpsecSummary
         foreach (EditEntry entry in ConfigTables.Entries(doc.GlobalScope, "system interface"))
         {
             if (ConfigTables.Values(entry, "ip") is { Count: > 0 } ip
-                && IpAddressRules.TryParseSubnet(string.Join(' ', ip), out System.Net.IPAddress? address, out _))
+                && IpAddressRules.TryParseSubnet(string.Join(' ', ip), out IPAddress? address, out _))
                 ips[address!.ToString()] = entry.Key;
             // Secondary addresses count too, since a peer's gateway may point at one of them.
             foreach (var secondary in ConfigTables.Entries(entry, "secondaryip"))
             {
-                if (ConfigTables.Values(secondary, "ip") is { Count: > 0 } sip
-                    && IpAddressRules.TryParseSubnet(string.Join(' ', sip), out System.Net.IPAddress? sa, out _))
-                    ips[sa!.ToString()] = entry.Key;
+                if (ConfigTables.Values(secondary, "ip") is { Count: > 0 } secondaryIp
+                    && IpAddressRules.TryParseSubnet(string.Join(' ', secondaryIp), out IPAddress? secondaryAddress, out _))
+                    ips[secondaryAddress!.ToString()] = entry.Key;
             }
         }
         return ips;
