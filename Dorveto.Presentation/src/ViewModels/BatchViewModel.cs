@@ -7,6 +7,7 @@
  * BatchRow on the UI thread.
  */
 using System.Collections.ObjectModel;
+using Dorveto.Core.Config;
 using Dorveto.Core.Data;
 using Dorveto.Features.Migration;
 using Dorveto.Presentation.Localization;
@@ -46,7 +47,7 @@ public sealed class BatchViewModel : ObservableObject
             // Paths are compared without regard to case, so "A.conf" and "a.conf" are added only
             // once. Raise is called after the loop because adding to Files does not refresh CanRun
             // by itself.
-            foreach (var path in _dialogs.OpenFiles(Loc.T("Batch.AddFiles"), "FortiOS configuration (*.conf;*.cfg;*.txt)|*.conf;*.cfg;*.txt|All files (*.*)|*.*"))
+            foreach (var path in _dialogs.OpenFiles(Loc.T("Batch.AddFiles"), MigrationWizardViewModel.ConfigFilter))
                 if (!Files.Contains(path, StringComparer.OrdinalIgnoreCase))
                     Files.Add(path);
             Raise();
@@ -58,7 +59,7 @@ public sealed class BatchViewModel : ObservableObject
 
         BrowseTargetCommand = new AsyncRelayCommand(async () =>
         {
-            var path = _dialogs.OpenFile(Loc.T("Wizard.Load.PickTarget"), "FortiOS configuration (*.conf;*.cfg;*.txt)|*.conf;*.cfg;*.txt|All files (*.*)|*.*");
+            var path = _dialogs.OpenFile(Loc.T("Wizard.Load.PickTarget"), MigrationWizardViewModel.ConfigFilter);
             // A cancelled dialog returns null, and the target is left unchanged.
             if (path != null) await Target.LoadBackupAsync(path);
         });
@@ -165,7 +166,7 @@ public sealed class BatchViewModel : ObservableObject
         {
             // The template is assigned before TemplatePath. If FromJson throws, the catch clears
             // both, so the shown path never refers to a file that failed to load.
-            _template = MappingTemplate.FromJson(Core.Config.InputFile.ReadAllText(path, 64L * 1024 * 1024));
+            _template = MappingTemplate.FromJson(InputFile.ReadAllText(path, InputFile.MaxSmallFileBytes));
             TemplatePath = path;
         }
         catch (Exception ex) when (ex is InvalidDataException or System.Text.Json.JsonException or IOException)
@@ -179,7 +180,7 @@ public sealed class BatchViewModel : ObservableObject
 
     void LoadTemplate()
     {
-        var path = _dialogs.OpenFile(Loc.T("Wizard.Mapping.LoadTemplate"), "Dorveto mapping template (*.swmap.json)|*.swmap.json|JSON (*.json)|*.json");
+        var path = _dialogs.OpenFile(Loc.T("Wizard.Mapping.LoadTemplate"), MigrationWizardViewModel.TemplateFilter);
         if (path != null) SetTemplate(path);
     }
 

@@ -133,7 +133,7 @@ public sealed class TargetSelectorViewModel : ObservableObject
                 : Loc.T("Target.Summary.None");
 
     /// <summary>
-    /// Readiness per source (Low, Target.Modes B1): the backup tab becomes ready
+    /// Readiness per source: the backup tab becomes ready
     /// when a DEFAULT FortiGate backup is loaded - a board is inferred afterwards -
     /// while database mode still needs BOTH a board and a version.
     /// </summary>
@@ -155,8 +155,8 @@ public sealed class TargetSelectorViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Swap in a new model database (board/version picker, Low, Low.Picker-
-    /// Recency) while keeping the current board and release selection when
+    /// Swap in a new model database for the board/version picker while keeping
+    /// the current board and release selection when
     /// they still exist - selection must not be thrown away just because the
     /// catalogue was revised.
     /// </summary>
@@ -173,14 +173,14 @@ public sealed class TargetSelectorViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Load a FortiGate default backup as the target (Foundation, TargetSource.Backup):
+    /// Load a FortiGate default backup as the target (TargetSource.Backup):
     /// header, board BY NAME with its link speeds and the geometry proof, and a
-    /// firmware version only where the backup states one (0.3.12.5; opt.).
+    /// firmware version only where the backup states one.
     /// </summary>
     public async Task LoadBackupAsync(string path)
     {
-        // Low, Io.File: 256 MiB cap so a linked oversized or pseudo-file aborts here too.
-        var bytes = await InputFile.ReadAllBytesAsync(path, 256L * 1024 * 1024);
+        // The 256 MiB cap makes a linked oversized or pseudo-file abort here too.
+        var bytes = await InputFile.ReadAllBytesAsync(path, InputFile.MaxConfigBytes);
         var inspection = await Task.Run(() => ConfigInspector.Inspect(bytes));
 
         // The inspection is kept even when it has errors or is not a default backup; IsReady

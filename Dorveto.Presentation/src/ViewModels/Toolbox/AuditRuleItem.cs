@@ -30,11 +30,9 @@ public sealed class AuditRuleItem
         Title = rule.Title(culture);
         Why = rule.Why(culture);
         Fix = rule.Fix(culture);
-        var occurrences = new List<string>();
         // Each occurrence reads "location: detail", with the detail localized in the given
         // culture.
-        occurrences.AddRange(findings.Select(f => f.Location + ": " + f.Detail(culture)));
-        Occurrences = occurrences.AsReadOnly();
+        Occurrences = findings.Select(f => f.Location + ": " + f.Detail(culture)).ToList().AsReadOnly();
         Sources = rule.Sources;
     }
 

@@ -71,7 +71,7 @@ public sealed class CleanupViewModel : ObservableObject
         // Copy and save stay disabled while the script is empty, which includes when nothing is
         // selected.
         CopyCommand = new RelayCommand(() => _shell.CopyText(Script), () => Script.Length > 0);
-        SaveCommand = new RelayCommand(() => ToolOutput.Save(_dialogs, "Tool.SaveScript", "CLI script (*.txt)|*.txt|All files (*.*)|*.*",
+        SaveCommand = new RelayCommand(() => ToolOutput.Save(_dialogs, "Tool.SaveScript", ToolOutput.ScriptFilter,
             ToolOutput.Suggest(Config.Path, "cleanup", ".txt"), ToolOutput.Utf8(Script), Config.Path, Reference.Path), () => Script.Length > 0);
     }
 

@@ -75,12 +75,12 @@ public sealed class CompareViewModel : ObservableObject
             return;
         }
 
-        var a = Left.Document;
-        var b = Right.Document;
+        var left = Left.Document;
+        var right = Right.Document;
         // Capture the documents and the run number before awaiting; the slots may change while the
         // diff runs on a worker thread.
         var version = ++_version;
-        var diff = await Task.Run(() => SectionDiff.Compare(a, b));
+        var diff = await Task.Run(() => SectionDiff.Compare(left, right));
         // A newer run may have started while this diff was computed; only the latest run may
         // publish, so an older, slower result never overwrites a fresher one.
         if (version != _version) return;

@@ -26,7 +26,7 @@ public sealed class ConfigSlotViewModel : ObservableObject
         BrowseCommand = new AsyncRelayCommand(async () =>
         {
             // A cancelled dialog returns null and leaves the current load in place.
-            var path = _dialogs.OpenFile(Loc.T(_titleKey), "FortiOS configuration (*.conf;*.cfg;*.txt)|*.conf;*.cfg;*.txt|All files (*.*)|*.*");
+            var path = _dialogs.OpenFile(Loc.T(_titleKey), MigrationWizardViewModel.ConfigFilter);
             if (path is not null) await LoadAsync(path);
         });
         ClearCommand = new RelayCommand(Clear, () => IsLoaded);
@@ -78,7 +78,7 @@ public sealed class ConfigSlotViewModel : ObservableObject
     public async Task LoadAsync(string path)
     {
         // Reads are capped at 256 MiB (268,435,456 bytes).
-        var bytes = await InputFile.ReadAllBytesAsync(path, 256L * 1024 * 1024, CancellationToken.None);
+        var bytes = await InputFile.ReadAllBytesAsync(path, InputFile.MaxConfigBytes, CancellationToken.None);
         var inspection = await Task.Run(() => ConfigInspector.Inspect(bytes));
         // The inspection is stored even when the file is unusable, so Summary can report it.
         _inspection = inspection;

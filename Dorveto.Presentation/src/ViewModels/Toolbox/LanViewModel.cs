@@ -195,7 +195,7 @@ public sealed class LanViewModel : ObservableObject
         // Colons in an IPv6 address become dashes so the suggested file name stays valid. Without
         // a parsed header the name falls back to "fortigate".
         var suggested = $"{inspection.Header?.PlatformCode ?? "fortigate"}_{address.ToString().Replace(':', '-')}_{when}.conf";
-        var path = _dialogs.SaveFile(Loc.T("Lan.Save"), "FortiOS configuration (*.conf;*.cfg;*.txt)|*.conf;*.cfg;*.txt|All files (*.*)|*.*", suggested);
+        var path = _dialogs.SaveFile(Loc.T("Lan.Save"), MigrationWizardViewModel.ConfigFilter, suggested);
         // A cancelled save dialog discards the downloaded content.
         if (path == null) return;
         SafeOutput.Write(path, content, System.Array.Empty<string>(), true);

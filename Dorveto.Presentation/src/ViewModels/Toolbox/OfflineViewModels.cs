@@ -42,7 +42,7 @@ public sealed class VpnViewModel : ObservableObject
         Checks.Clear();
         var notSet = Loc.T("Vpn.Default");
         // Unset values show as the localized Default text instead of blank cells.
-        string String(string? value) => value ?? notSet;
+        string OrDefault(string? value) => value ?? notSet;
         if (Local.IsLoaded)
             foreach (var tunnel in IpsecSummary.Tunnels(Local.Document!))
             {
@@ -50,20 +50,20 @@ public sealed class VpnViewModel : ObservableObject
                 // straight after under the same tunnel.
                 Rows.Add(new VpnRow(tunnel.Vdom, tunnel.Name, "1", tunnel.Name,
                     tunnel.Interface + " → " + (tunnel.RemoteGateway ?? tunnel.Type ?? "?"),
-                    String(tunnel.Proposal), String(tunnel.DhGroups), String(tunnel.KeyLife),
+                    OrDefault(tunnel.Proposal), OrDefault(tunnel.DhGroups), OrDefault(tunnel.KeyLife),
                     "IKEv" + (tunnel.IkeVersion ?? "?")));
                 foreach (var phase2 in tunnel.Phase2)
                     Rows.Add(new VpnRow(tunnel.Vdom, tunnel.Name, "2", phase2.Name,
                         phase2.Source + " → " + phase2.Destination,
-                        String(phase2.Proposal), String(phase2.DhGroups),
-                        String(phase2.KeyLifeSeconds), "PFS " + String(phase2.Pfs)));
+                        OrDefault(phase2.Proposal), OrDefault(phase2.DhGroups),
+                        OrDefault(phase2.KeyLifeSeconds), "PFS " + OrDefault(phase2.Pfs)));
             }
 
         if (Local.IsLoaded && Remote.IsLoaded)
         {
             var pairs = IpsecSummary.Pair(Local.Document!, Remote.Document!);
-            foreach (var (a, b) in pairs)
-            foreach (var check in IpsecSummary.Compare(a, b).Checks)
+            foreach (var (local, remote) in pairs)
+            foreach (var check in IpsecSummary.Compare(local, remote).Checks)
             {
                 // Mismatch counts as an error and Unknown as a warning; any other result,
                 // including Match, is informational.
@@ -73,7 +73,7 @@ public sealed class VpnViewModel : ObservableObject
                     VpnCheckResult.Unknown => ItemSeverity.Warning,
                     _ => ItemSeverity.Info,
                 };
-                Checks.Add(new VpnCheckRow($"{a.Name} ↔ {b.Name}", check.Parameter,
+                Checks.Add(new VpnCheckRow($"{local.Name} ↔ {remote.Name}", check.Parameter,
                     check.Local ?? notSet, check.Remote ?? notSet, check.Result, severity,
                     Loc.T("Vpn.Result." + check.Result)));
             }
@@ -187,7 +187,7 @@ public sealed class AnonymizeViewModel : ObservableObject
     /// <summary>
     /// Both conditions must hold: 12 characters or more and an identical confirmation.
     /// </summary>
-    public bool PasswordOk => _password.Length >= 12
+    public bool PasswordOk => _password.Length >= MapProtector.MinPasswordLength
                               && _password == _passwordConfirm;
 
     /// <summary>
@@ -195,8 +195,8 @@ public sealed class AnonymizeViewModel : ObservableObject
     /// confirmation, so a half-typed confirm stays quiet.
     /// </summary>
     public string PasswordHint => _password.Length == 0 ? ""
-        : _password.Length < 12
-            ? Loc.F("Anonymize.PasswordShort", 12)
+        : _password.Length < MapProtector.MinPasswordLength
+            ? Loc.F("Anonymize.PasswordShort", MapProtector.MinPasswordLength)
             : _passwordConfirm.Length > 0 && _password != _passwordConfirm
                 ? Loc.T("Anonymize.PasswordMismatch")
                 : "";
@@ -287,7 +287,7 @@ public sealed class AnonymizeViewModel : ObservableObject
     {
         if (_result is null) return;
         ToolOutput.Save(_dialogs, "Anonymize.SaveOutput",
-            "FortiOS configuration (*.conf;*.cfg;*.txt)|*.conf;*.cfg;*.txt|All files (*.*)|*.*",
+            MigrationWizardViewModel.ConfigFilter,
             ToolOutput.Suggest(Config.Path, "anonymized", ".conf"),
             ToolOutput.Utf8(_result.Text), Config.Path);
     }
@@ -315,7 +315,7 @@ public sealed class AnonymizeViewModel : ObservableObject
         // document.
         var restored = Anonymizer.Restore(RestoreSource.ParseFresh(), map);
         ToolOutput.Save(_dialogs, "Anonymize.SaveRestored",
-            "FortiOS configuration (*.conf;*.cfg;*.txt)|*.conf;*.cfg;*.txt|All files (*.*)|*.*",
+            MigrationWizardViewModel.ConfigFilter,
             ToolOutput.Suggest(RestoreSource.Path, "restored", ".conf"),
             ToolOutput.Utf8(restored), RestoreSource.Path, _mapPath);
     }
@@ -376,7 +376,7 @@ public sealed class SnippetsViewModel : ObservableObject
         GenerateCommand = new RelayCommand(Generate);
         CopyCommand = new RelayCommand(() => _shell.CopyText(Script), () => Script.Length > 0);
         SaveCommand = new RelayCommand(() => ToolOutput.Save(_dialogs, "Tool.SaveScript",
-            "CLI script (*.txt)|*.txt|All files (*.*)|*.*",
+            ToolOutput.ScriptFilter,
             "dorveto-" + _kind.ToString().ToLowerInvariant() + ".txt", ToolOutput.Utf8(Script)),
             () => Script.Length > 0);
     }
@@ -431,13 +431,13 @@ public sealed class SnippetsViewModel : ObservableObject
         var result = _kind switch
         {
             SnippetKind.Vlan => SnippetGenerator.Vlan(new VlanInput(Name.Trim(), Interface.Trim(), Int(VlanId, 0),
-                IpCidr, Vdom.Trim(), AllowAccess, N(Alias), Role: "lan")),
+                IpCidr, Vdom.Trim(), AllowAccess, Optional(Alias), Role: "lan")),
             SnippetKind.Policy => SnippetGenerator.Policy(new PolicyInput(Name.Trim(), SrcIntf, DstIntf,
-                SrcAddr, DstAddr, Service, Action, Nat, Schedule.Trim(), LogTraffic, N(Comment))),
+                SrcAddr, DstAddr, Service, Action, Nat, Schedule.Trim(), LogTraffic, Optional(Comment))),
             SnippetKind.Vip => SnippetGenerator.Vip(new VipInput(Name.Trim(), ExtIntf.Trim(), ExtIp.Trim(),
-                MappedIp.Trim(), N(Protocol), N(ExtPort), N(MappedPort), N(Comment))),
+                MappedIp.Trim(), Optional(Protocol), Optional(ExtPort), Optional(MappedPort), Optional(Comment))),
             SnippetKind.StaticRoute => SnippetGenerator.StaticRoute(new StaticRouteInput(IpCidr,
-                Gateway.Trim(), Interface.Trim(), Int(Distance, 0), N(Comment))),
+                Gateway.Trim(), Interface.Trim(), Int(Distance, 0), Optional(Comment))),
             _ => SnippetGenerator.LocalUser(new LocalUserInput(Name.Trim(), UserEnabled)),
         };
 
@@ -452,5 +452,5 @@ public sealed class SnippetsViewModel : ObservableObject
     /// Blank or whitespace-only text becomes null so optional fields are left out; anything else is
     /// trimmed, e.g. " web " becomes "web".
     /// </summary>
-    internal static string? N(string? s) => !string.IsNullOrWhiteSpace(s) ? s.Trim() : null;
+    internal static string? Optional(string? s) => !string.IsNullOrWhiteSpace(s) ? s.Trim() : null;
 }

@@ -143,7 +143,7 @@ public sealed class ImportViewModel : ObservableObject
             CsvWriter.ToBytes(CsvImport.Template(_kind))));
         CopyCommand = new RelayCommand(() => _shell.CopyText(Script), () => Script.Length > 0);
         SaveCommand = new RelayCommand(() => ToolOutput.Save(_dialogs, "Tool.SaveScript",
-            "CLI script (*.txt)|*.txt|All files (*.*)|*.*", ToolOutput.Suggest(_csvPath, "script", ".txt"),
+            ToolOutput.ScriptFilter, ToolOutput.Suggest(_csvPath, "script", ".txt"),
             ToolOutput.Utf8(Script), _csvPath), () => Script.Length > 0);
         // Reconverting on a language change re-localizes the summary and error list.
         Loc.Instance.PropertyChanged += (_, _) => Convert();
@@ -206,11 +206,10 @@ public sealed class ImportViewModel : ObservableObject
         // failed conversion.
         _result = _csv.Length == 0 ? null : CsvImport.Convert(_kind, _csv);
         Errors.Clear();
-        foreach (var e in _result?.Errors ?? Array.Empty<ImportError>())
+        foreach (var error in _result?.Errors ?? Array.Empty<ImportError>())
         {
             // Each message formats itself lazily with the current culture, so error text follows a
             // later language switch.
-            var error = e;
             Errors.Add(new MessageItem(ItemSeverity.Error, error.Code, () => error.Format(Loc.Instance.Culture)));
         }
 
